@@ -1,0 +1,10 @@
+using Model;
+
+namespace Business.Home
+{
+    public interface IHomeService
+    {
+        Task<Result> LoginAsync(LoginDto dto);
+        Result Register(RegisterDto dto);
+    }
+}

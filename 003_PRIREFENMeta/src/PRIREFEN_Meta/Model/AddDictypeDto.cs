@@ -1,0 +1,18 @@
+namespace Model;
+
+public class AddDictypeDto
+{
+    #region
+
+    public string ID { get; set; }
+
+    public string NAME { get; set; }
+
+    public string CODE { get; set; }
+
+    public string SORT { get; set; }
+
+    public string NOTE { get; set; }
+
+    #endregion
+}

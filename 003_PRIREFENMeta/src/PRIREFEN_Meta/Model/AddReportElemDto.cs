@@ -1,0 +1,10 @@
+namespace Model;
+
+public class AddReportElemDto
+{
+    #region
+
+
+
+    #endregion
+}

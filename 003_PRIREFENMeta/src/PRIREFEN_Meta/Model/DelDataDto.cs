@@ -1,0 +1,8 @@
+namespace Model;
+
+public class DelDataDto
+{
+    #region
+
+    #endregion
+}

@@ -1,0 +1,10 @@
+namespace Model;
+
+public class DelDepartDto
+{
+    #region
+
+    public string ID { get; set; }
+
+    #endregion
+}

@@ -1,0 +1,10 @@
+namespace Model;
+
+public class DelDictypeDto
+{
+    #region
+
+    public string ID { get; set; }
+
+    #endregion
+}

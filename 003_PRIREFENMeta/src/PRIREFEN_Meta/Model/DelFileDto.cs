@@ -1,0 +1,10 @@
+namespace Model;
+
+public class DelFileDto
+{
+    #region
+
+    public string GUID { get; set; }
+
+    #endregion
+}

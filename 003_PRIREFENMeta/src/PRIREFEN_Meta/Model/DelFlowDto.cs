@@ -1,0 +1,10 @@
+namespace Model;
+
+public class DelFlowDto
+{
+    #region
+
+    public string ID { get; set; }
+
+    #endregion
+}

@@ -1,0 +1,10 @@
+namespace Model;
+
+public class DelReportElemDto
+{
+    #region
+
+    public string ID { get; set; }
+
+    #endregion
+}

@@ -1,0 +1,10 @@
+namespace Model;
+
+public class DelResourceDto
+{
+    #region
+
+    public int ID { get; set; }
+
+    #endregion
+}

@@ -1,0 +1,10 @@
+namespace Model;
+
+public class DelSyncAppDto
+{
+    #region
+
+    public string ID { get; set; }
+
+    #endregion
+}

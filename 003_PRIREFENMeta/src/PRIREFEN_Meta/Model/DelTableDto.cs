@@ -1,0 +1,10 @@
+namespace Model;
+
+public class DelTableDto
+{
+    #region
+
+    public int ID { get; set; }
+
+    #endregion
+}

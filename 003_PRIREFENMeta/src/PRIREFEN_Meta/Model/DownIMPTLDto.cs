@@ -1,0 +1,8 @@
+namespace Model;
+
+public class DownIMPTLDto
+{
+    #region
+
+    #endregion
+}

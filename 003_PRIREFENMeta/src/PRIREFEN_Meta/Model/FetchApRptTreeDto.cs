@@ -1,0 +1,8 @@
+namespace Model;
+
+public class FetchApRptTreeDto
+{
+    #region
+
+    #endregion
+}

@@ -1,0 +1,5 @@
+namespace Model;
+
+public class FetchAppNAVListDto : ResourceIsPermitDto
+{
+}

@@ -1,0 +1,8 @@
+namespace Model;
+
+public class FetchAppTblTreeDto
+{
+    #region
+
+    #endregion
+}

@@ -1,0 +1,18 @@
+namespace Model;
+
+public class FetchApplicationListDto
+{
+    #region
+
+    public string ORDERBY { get; set; }
+
+    public string ORDERTYPE { get; set; }
+
+    public string PAGEINDEX { get; set; }
+
+    public string KEYWORD { get; set; }
+
+    public string SHOWINBOX { get; set; }
+
+    #endregion
+}

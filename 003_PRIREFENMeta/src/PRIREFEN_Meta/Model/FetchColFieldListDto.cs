@@ -1,0 +1,10 @@
+namespace Model;
+
+public class FetchColFieldListDto
+{
+    #region
+
+    public string RPTID { get; set; }
+
+    #endregion
+}

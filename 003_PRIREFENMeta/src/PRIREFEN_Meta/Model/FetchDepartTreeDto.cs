@@ -1,0 +1,10 @@
+namespace Model;
+
+public class FetchDepartTreeDto
+{
+    #region
+
+    public string NAME { get; set; }
+
+    #endregion
+}

@@ -1,0 +1,10 @@
+namespace Model;
+
+public class FetchDicDto
+{
+    #region
+
+    public string ID { get; set; }
+
+    #endregion
+}

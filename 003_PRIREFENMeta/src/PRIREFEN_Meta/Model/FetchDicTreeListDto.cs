@@ -1,0 +1,8 @@
+namespace Model;
+
+public class FetchDicTreeListDto
+{
+    #region
+
+    #endregion
+}

@@ -1,0 +1,10 @@
+namespace Model;
+
+public class FetchDictypeDto
+{
+    #region
+
+    public string ID { get; set; }
+
+    #endregion
+}

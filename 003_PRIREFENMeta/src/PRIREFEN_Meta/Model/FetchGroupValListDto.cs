@@ -1,0 +1,10 @@
+namespace Model;
+
+public class FetchGroupValListDto
+{
+    #region
+
+    public string FIELDID { get; set; }
+
+    #endregion
+}

@@ -1,0 +1,10 @@
+namespace Model;
+
+public class FetchPortalOBJAppDto
+{
+    #region
+
+    public string APPID { get; set; }
+
+    #endregion
+}

@@ -1,0 +1,8 @@
+namespace Model;
+
+public class FetchPortalOBJDto
+{
+    #region
+
+    #endregion
+}

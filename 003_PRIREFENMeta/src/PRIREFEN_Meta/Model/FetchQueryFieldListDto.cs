@@ -1,0 +1,10 @@
+namespace Model;
+
+public class FetchQueryFieldListDto
+{
+    #region
+
+    public string RPTID { get; set; }
+
+    #endregion
+}

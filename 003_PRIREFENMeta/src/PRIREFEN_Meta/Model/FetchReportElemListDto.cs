@@ -1,0 +1,10 @@
+namespace Model;
+
+public class FetchReportElemListDto
+{
+    #region
+
+    public string RPTID { get; set; }
+
+    #endregion
+}

@@ -1,0 +1,22 @@
+namespace Model;
+
+public class FetchRoleListDto
+{
+    #region
+
+    public string ORDERBY { get; set; }
+
+    public string ORDERTYPE { get; set; }
+
+    public string PAGEINDEX { get; set; }
+
+    public string SHOWINBOX { get; set; }
+
+    public string NAME { get; set; }
+
+    public string NOTE { get; set; }
+
+    public string KEYWORD { get; set; }
+
+    #endregion
+}

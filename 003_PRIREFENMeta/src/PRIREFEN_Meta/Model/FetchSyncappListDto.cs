@@ -1,0 +1,16 @@
+namespace Model;
+
+public class FetchSyncappListDto
+{
+    #region
+
+    public string ORDERBY { get; set; }
+
+    public string ORDERTYPE { get; set; }
+
+    public string PAGEINDEX { get; set; }
+
+    public string KEYWORD { get; set; }
+
+    #endregion
+}

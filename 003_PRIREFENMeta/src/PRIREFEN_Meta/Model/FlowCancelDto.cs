@@ -1,0 +1,12 @@
+namespace Model;
+
+public class FlowCancelDto
+{
+    #region
+
+    public string RPTID { get; set; }
+
+    public string ID { get; set; }
+
+    #endregion
+}
