@@ -348,30 +348,30 @@ namespace Fdb
         /// </summary>
         /// <param name="value"></param>
         /// <returns></returns>
-        public static Oracle.ManagedDataAccess.Client.OracleDbType ChangeToOracleType(object value)
+        public static global::Oracle.ManagedDataAccess.Client.OracleDbType ChangeToOracleType(object value)
         {
             if (value == null)
             {
-                return Oracle.ManagedDataAccess.Client.OracleDbType.Varchar2;
+                return global::Oracle.ManagedDataAccess.Client.OracleDbType.Varchar2;
             }
             switch (value.GetType().ToString())
             {
                 case "System.Int32":
-                    return Oracle.ManagedDataAccess.Client.OracleDbType.Int32;
+                    return global::Oracle.ManagedDataAccess.Client.OracleDbType.Int32;
                 case "System.Decimal":
-                    return Oracle.ManagedDataAccess.Client.OracleDbType.Decimal;
+                    return global::Oracle.ManagedDataAccess.Client.OracleDbType.Decimal;
                 case "System.String":
-                    return Oracle.ManagedDataAccess.Client.OracleDbType.Varchar2;
+                    return global::Oracle.ManagedDataAccess.Client.OracleDbType.Varchar2;
                 case "System.DateTime":
-                    return Oracle.ManagedDataAccess.Client.OracleDbType.Date;
+                    return global::Oracle.ManagedDataAccess.Client.OracleDbType.Date;
                 case "System.Double":
-                    return Oracle.ManagedDataAccess.Client.OracleDbType.Double;
+                    return global::Oracle.ManagedDataAccess.Client.OracleDbType.Double;
                 case "System.Guid":
-                    return Oracle.ManagedDataAccess.Client.OracleDbType.Varchar2;
+                    return global::Oracle.ManagedDataAccess.Client.OracleDbType.Varchar2;
                 case "System.Drawing.Bitmap":
-                    return Oracle.ManagedDataAccess.Client.OracleDbType.LongRaw;
+                    return global::Oracle.ManagedDataAccess.Client.OracleDbType.LongRaw;
                 default:
-                    return Oracle.ManagedDataAccess.Client.OracleDbType.Decimal;
+                    return global::Oracle.ManagedDataAccess.Client.OracleDbType.Decimal;
             }
         }
 
