@@ -151,4 +151,26 @@ public class MysqlManagerTests
         Assert.False(raw.IsTableExist(table));
         Assert.True(raw.ExecuteSQLWithResult("drop table " + renamed).Success);
     }
+
+    [Fact]
+    public void DataClassMapperReadsMariaDb()
+    {
+        string table = "mapper_" + tag;
+        raw.ExecuteSQLWithResult("create table " + table + " (ID bigint auto_increment primary key, TITLE varchar(20) comment '标题', AMOUNT decimal(10,2), DAY datetime not null)");
+        var cs = new MySql.Data.MySqlClient.MySqlConnectionStringBuilder(Db.ConnectionString);
+        var mapper = new DataClassMapper(new DbInfo { DatabaseType = "mysql", DatabaseName = cs.Database, IP = cs.Server, UserName = cs.UserID, Password = cs.Password }, table);
+        try
+        {
+            Assert.Contains("public readonly Logic<" + char.ToUpper(table[0]) + table.Substring(1) + ">", mapper.CreateDbContextClass());
+            string entity = mapper.CreateTableClass(table);
+            Assert.Contains("[DbKey]\r\n        public long ID { get; set; }", entity);
+            Assert.Contains("/// 标题\r\n        /// </summary>\r\n        public string TITLE { get; set; }", entity);
+            Assert.Contains("public decimal? AMOUNT { get; set; }", entity);
+            Assert.Contains("public DateTime DAY { get; set; }", entity);
+        }
+        finally
+        {
+            raw.ExecuteSQLWithResult("drop table " + table);
+        }
+    }
 }

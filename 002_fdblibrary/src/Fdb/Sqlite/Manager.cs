@@ -39,7 +39,9 @@ namespace Fdb.Sqlite
         public override List<FieldClass> GetTblFieldList(string dbname, string tblname)
         {
             List<FieldClass> list = new List<FieldClass>();
-            foreach (DataRow dr in GetDataTable("pragma table_info('" + tblname.Replace("'", "''") + "')").Rows)
+            NHashtable ht = new NHashtable();
+            ht.Add("tblname", tblname);
+            foreach (DataRow dr in GetDataTable("select name, type, \"notnull\", pk from pragma_table_info(@tblname)", ht).Rows)
             {
                 bool isKey = System.Convert.ToInt32(dr["pk"]) > 0;
                 string declared = dr["type"].ToString().ToUpper();
