@@ -54,4 +54,5 @@ CREATE USER IF NOT EXISTS '$user'@'localhost' IDENTIFIED BY '$pwd';
 GRANT ALL ON \`$db\`.* TO '$user'@'127.0.0.1';
 GRANT ALL ON \`$db\`.* TO '$user'@'localhost';
 SQL
-echo "MariaDB is up on 127.0.0.1:${port:-3306}, database $db"
+client "$db" < "$root/db/schema.sql"
+echo "MariaDB is up on 127.0.0.1:${port:-3306}, database $db, schema loaded"

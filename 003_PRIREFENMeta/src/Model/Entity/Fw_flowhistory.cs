@@ -1,0 +1,64 @@
+using Fdb.Model;
+
+namespace Model;
+
+/// <summary>
+/// 流程历史
+/// </summary>
+public class Fw_flowhistory
+{
+    /// <summary>
+    /// 是否为空:N   数据类型:NUMBER  编号
+    /// </summary>
+    [DbKey] public long ID { get; set; }
+
+    /// <summary>
+    /// 是否为空:Y   数据类型:NUMBER  流程ID
+    /// </summary>
+    public int? FLOWID { get; set; }
+
+    /// <summary>
+    /// 是否为空:Y   数据类型:NUMBER  流程节点ID
+    /// </summary>
+    public int? FLOWNODEID { get; set; }
+
+    /// <summary>
+    /// 是否为空:Y   数据类型:NUMBER  业务ID
+    /// </summary>
+    public int? BIZID { get; set; }
+
+    /// <summary>
+    /// 是否为空:Y   数据类型:VARCHAR  业务GUID
+    /// </summary>
+    public string BIZGUID { get; set; }
+
+    /// <summary>
+    /// 是否为空:Y   数据类型:NUMBER  业务状态
+    /// </summary>
+    public int? BIZSTATUS { get; set; }
+
+    /// <summary>
+    /// 是否为空:Y   数据类型:VARCHAR  意见
+    /// </summary>
+    public string OPINION { get; set; }
+
+    /// <summary>
+    /// 是否为空:Y   数据类型:VARCHAR  附件GUID
+    /// </summary>
+    public string AFFIXGUID { get; set; }
+
+    /// <summary>
+    /// 是否为空:Y   数据类型:NUMBER  操作人编号
+    /// </summary>
+    public int? ADDUSERID { get; set; }
+
+    /// <summary>
+    /// 是否为空:Y   数据类型:DATE  操作时间
+    /// </summary>
+    public DateTime? ADDTIME { get; set; }
+
+    /// <summary>
+    /// 是否为空:Y   数据类型:VARCHAR  GUID
+    /// </summary>
+    public string GUID { get; set; }
+}

@@ -1,0 +1,10 @@
+namespace Model;
+
+public class SyncGetDataRequest
+{
+    public string RptCode { get; set; }
+
+    public int Ver { get; set; }
+
+    public int PageIndex { get; set; }
+}

@@ -1,0 +1,16 @@
+namespace Model;
+
+public class SyncGetDepartResponseData
+{
+    public string DeptGUID { get; set; }
+
+    public string PDeptGUID { get; set; }
+
+    public string DeptName { get; set; }
+
+    public string DeptCode { get; set; }
+
+    public int? Status { get; set; }
+
+    public int? Ver { get; set; }
+}
