@@ -119,7 +119,7 @@ namespace Business.Report
                             if (depart_list.Count > 0)
                             {
                                 int min_depart_pid = depart_list.Min(p => p.PID.ToInt());
-                                List<Org_depart> root_depart_list = _departService.FetchDepartListByLevel(depart_list, min_depart_pid, level - 1);
+                                List<Org_depart> root_depart_list = _departService.FetchDepartListByLevel(depart_list, min_depart_pid, level - 1, 0);
                                 foreach (var root_depart in root_depart_list)
                                 {
                                     Key key = new Key();

@@ -4,7 +4,6 @@ using Fdb.Model;
 using System.Collections.Generic;
 using System;
 using System.Linq;
-using Business.Fun;
 using Business.Privilege;
 using System.Data;
 using Business.Depart;

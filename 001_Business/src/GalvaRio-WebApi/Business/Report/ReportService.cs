@@ -252,7 +252,7 @@ public partial class ReportService:IReportService
             }
             else
             {
-                Rpt_groupfield rpt_groupfield=Fetch_GroupField(rpt_Reportstructure_y , cross_report);
+                Tbl_field rpt_groupfield=Fetch_GroupField(rpt_Reportstructure_y , cross_report);
                 if(rpt_groupfield.ORGKEY==1)
                 {
                     //同时是树状结构

@@ -1,4 +1,3 @@
-using Business.SysManage;
 using Business.UtilHelper;
 using Fdb;
 using Model;

@@ -1,0 +1,47 @@
+using Business;
+using Business.Affix;
+using Business.App;
+using Business.Depart;
+using Business.Flow;
+using Business.Home;
+using Business.Privilege;
+using Business.Report;
+using Business.Setting;
+using Business.SyncApi;
+using Business.Table;
+using Microsoft.AspNetCore.Authentication.Cookies;
+using Model;
+
+var builder = WebApplication.CreateBuilder(args);
+
+builder.Services.AddControllersWithViews()
+    .AddJsonOptions(options => options.JsonSerializerOptions.PropertyNamingPolicy = null);
+builder.Services.AddAuthentication(CookieAuthenticationDefaults.AuthenticationScheme)
+    .AddCookie(options => options.LoginPath = "/Home/Login");
+builder.Services.AddHttpContextAccessor();
+builder.Services.AddSingleton(new FDbcontext(builder.Configuration.GetConnectionString("FDbcontext")));
+builder.Services.AddScoped<ICurrentUserService, CurrentUserService>();
+builder.Services.AddScoped<IHomeService, HomeService>();
+builder.Services.AddScoped<IPrivilegeService, PrivilegeService>();
+builder.Services.AddScoped<ISettingService, SettingService>();
+builder.Services.AddScoped<IDepartService, DepartService>();
+builder.Services.AddScoped<IReportService, ReportService>();
+builder.Services.AddScoped<IFlowService, FlowService>();
+builder.Services.AddScoped<IAppService, AppService>();
+builder.Services.AddScoped<IAffixService, AffixService>();
+builder.Services.AddScoped<ISyncApiService, SyncApiService>();
+builder.Services.AddScoped<ITableService, TableService>();
+
+var app = builder.Build();
+
+app.UseStaticFiles();
+app.UseRouting();
+app.UseAuthentication();
+app.UseAuthorization();
+app.MapControllerRoute("default", "{controller=Home}/{action=Login}/{id?}");
+
+app.Run();
+
+public partial class Program
+{
+}
