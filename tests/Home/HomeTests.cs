@@ -26,7 +26,7 @@ public class HomeTests
 
         Assert.Equal(HttpStatusCode.Redirect, client.GetAsync("/Home/Portal").Result.StatusCode);
         Assert.True(App.Post(client, "/Home/Login", new { YHM = name, PWD = App.Password }).GetProperty("Success").GetBoolean());
-        Assert.NotEqual(HttpStatusCode.Redirect, client.GetAsync("/Home/Portal").Result.StatusCode);
+        Assert.Equal(HttpStatusCode.OK, client.GetAsync("/Home/Portal").Result.StatusCode);
 
         Assert.Equal(HttpStatusCode.Redirect, client.GetAsync("/Home/Logout").Result.StatusCode);
         HttpResponseMessage after = client.GetAsync("/Home/Portal").Result;

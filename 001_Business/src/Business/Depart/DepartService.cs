@@ -572,7 +572,7 @@ namespace Business.Depart
                 {
                     if (orderby == "1")
                     {
-                        pagedQuery.SortClause = "NAME ";
+                        pagedQuery.SortClause = "CNNAME ";
                     }
                     pagedQuery.SortClause += ordertype == "0" ? "desc" : "asc";
                 }
