@@ -65,6 +65,7 @@ public sealed class App : WebApplicationFactory<Program>
 public sealed class Session : IDisposable
 {
     private readonly IServiceScope scope;
+    private readonly HttpContext previous;
 
     public Session(IServiceScope scope, Org_user user)
     {
@@ -72,6 +73,7 @@ public sealed class Session : IDisposable
         var identity = new ClaimsIdentity(new[] { new Claim("ID", user.ID.ToString()), new Claim("name", user.LOGINNAME) }, "Cookies");
         Context = new DefaultHttpContext { RequestServices = scope.ServiceProvider, User = new ClaimsPrincipal(identity) };
         Context.Request.Host = new HostString("localhost");
+        previous = Get<IHttpContextAccessor>().HttpContext;
         Get<IHttpContextAccessor>().HttpContext = Context;
     }
 
@@ -79,7 +81,11 @@ public sealed class Session : IDisposable
 
     public T Get<T>() => scope.ServiceProvider.GetRequiredService<T>();
 
-    public void Dispose() => scope.Dispose();
+    public void Dispose()
+    {
+        Get<IHttpContextAccessor>().HttpContext = previous;
+        scope.Dispose();
+    }
 }
 
 [CollectionDefinition("app")]
