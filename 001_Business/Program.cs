@@ -44,6 +44,8 @@ app.UseRouting();
 app.UseAuthentication();
 app.UseAuthorization();
 app.MapControllerRoute("default", "{controller=Home}/{action=Login}/{id?}");
+// the tree icons the services name (/images/tree_node*.png) have no art: a blank placeholder
+app.MapGet("/images/{name}.png", () => Results.Bytes(Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAAC0lEQVR4nGNgAAIAAAUAAXpeqz8AAAAASUVORK5CYII="), "image/png"));
 
 app.Run();
 
