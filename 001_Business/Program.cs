@@ -43,6 +43,21 @@ app.UseStaticFiles();
 app.UseRouting();
 app.UseAuthentication();
 app.UseAuthorization();
+// every request of a signed-in user goes into the access log (Setting/Log)
+app.Use(async (context, next) =>
+{
+    if (context.User.Identity.IsAuthenticated)
+    {
+        context.RequestServices.GetRequiredService<FDbcontext>().Sz_accesslog.Insert(new Sz_accesslog
+        {
+            URL = context.Request.Host.Value + context.Request.Path.Value,
+            IP = context.Connection.RemoteIpAddress?.ToString(),
+            USERID = context.RequestServices.GetRequiredService<ICurrentUserService>().GetCurrentUserID(),
+            ADDTIME = DateTime.Now
+        });
+    }
+    await next();
+});
 app.MapControllerRoute("default", "{controller=Home}/{action=Login}/{id?}");
 // the tree icons the services name (/images/tree_node*.png) have no art: a blank placeholder
 app.MapGet("/images/{name}.png", () => Results.Bytes(Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAAC0lEQVR4nGNgAAIAAAUAAXpeqz8AAAAASUVORK5CYII="), "image/png"));

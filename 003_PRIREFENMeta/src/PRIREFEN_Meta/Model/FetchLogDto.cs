@@ -4,5 +4,7 @@ public class FetchLogDto
 {
     #region
 
+    public string ID { get; set; }
+
     #endregion
 }

@@ -275,6 +275,7 @@ namespace Business.Setting
                     model.ADDTIME = DateTime.Now;
                     model.GUID = Guid.NewGuid().ToString();
                     rlt = _fDbContext.Sz_dictype.Insert(model);
+                    model.ID = rlt.ID;
                 }
                 result.Success = rlt.Success;
                 result.ErrorString = rlt.ResultString;
@@ -408,6 +409,7 @@ namespace Business.Setting
                     model.ADDTIME = DateTime.Now;
                     model.GUID = Guid.NewGuid().ToString();
                     rlt = _fDbContext.Sz_dic.Insert(model);
+                    model.ID = rlt.ID;
                 }
                 result.Success = rlt.Success;
                 result.ErrorString = rlt.ResultString;
@@ -832,6 +834,7 @@ namespace Business.Setting
                 {
                     model.ADDTIME = DateTime.Now;
                     rlt = _fDbContext.Sz_syncapp.Insert(model);
+                    model.ID = rlt.ID;
                 }
                 result.Success = rlt.Success;
                 result.ErrorString = rlt.ResultString;
@@ -984,9 +987,9 @@ namespace Business.Setting
                     var e = new Sz_accesslog_EX(o);
                     foreach (var m in arr)
                     {
-                        var s = host + m.Code;
+                        var s = "/" + m.Code;
 
-                        if (o.URL.Length >= s.Length && o.URL.Substring(0, s.Length) == s)
+                        if (o.URL.StartsWith(host) && o.URL.EndsWith(s, StringComparison.OrdinalIgnoreCase))
                         {
                             e.PAGENAME = m.Name;
                         }
@@ -1162,7 +1165,34 @@ namespace Business.Setting
 
         public Result<Sz_accesslog_EX> FetchLog(FetchLogDto data)
         {
-            return null;
+            var result = new Result<Sz_accesslog_EX>();
+            try
+            {
+                var id = data.ID;
+                if (string.IsNullOrEmpty(id))
+                {
+                    result.Success = false;
+                    result.ErrorString = "缺少参数！";
+                    return result;
+                }
+                var obj = _fDbContext.Sz_accesslog.Fetch(id.ToInt());
+                if (obj == null)
+                {
+                    result.Success = false;
+                    result.ErrorString = "未找到！";
+                    return result;
+                }
+
+                result.Success = true;
+                result.Data = new List<Sz_accesslog_EX>();
+                result.Data.Add(new Sz_accesslog_EX(obj));
+            }
+            catch (Exception ex)
+            {
+                result.Success = false;
+                result.ErrorString = ex.ToString();
+            }
+            return result;
         }
     }
 }
