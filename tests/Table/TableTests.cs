@@ -73,14 +73,19 @@ public class TableTests
         Assert.Equal(string.Join(",", text, number, date), list.Reserve);
 
         // a field that reports use cannot go; once its report elements are gone it can, with its column
-        Assert.Equal("字段存在报表要素，暂不可删除！", tables.DelField(new DelFieldDto { ID = date.ToString() }).ErrorString);
+        Assert.Equal("字段存在报表要素，暂不可删除！", tables.DelField(new DelFieldDto { ID = number.ToString() }).ErrorString);
         IReportService reports = s.Get<IReportService>();
-        foreach (Rpt_reportelement e in app.Data.Rpt_reportelement.FetchList(new Rpt_reportelement { ELEMENTVALUE = date.ToString(), USERID = (int)user.ID }).Where(e => e.ELEMENTNAME.EndsWith("BDZD")))
+        foreach (Rpt_reportelement e in app.Data.Rpt_reportelement.FetchList(new Rpt_reportelement { ELEMENTVALUE = number.ToString(), USERID = (int)user.ID }).Where(e => e.ELEMENTNAME.EndsWith("BDZD")))
         {
             Assert.True(reports.DelReportElem(new DelReportElemDto { ID = e.STRUCTUREID.ToString() }).Success);
         }
-        Assert.True(tables.DelField(new DelFieldDto { ID = date.ToString() }).Success);
-        Assert.Null(ColumnType(code, "field_2"));
+        Assert.True(tables.DelField(new DelFieldDto { ID = number.ToString() }).Success);
+        Assert.Null(ColumnType(code, "field_1"));
+
+        // a field added after that gets a column of its own
+        int note = Id(tables.AddField(Field("备注", "3", "50")));
+        Assert.Equal("field_3", tables.FetchField(new FetchFieldDto { ID = note.ToString() }).Data[0].CODE);
+        Assert.Equal(("varchar(50)", "datetime"), (ColumnType(code, "field_3"), ColumnType(code, "field_2")));
     }
 
     [Fact]

@@ -254,7 +254,7 @@ namespace Business.Table
                     }
                     else
                     {
-                        var count = _fDbContext.Tbl_table.FetchCount(new Tbl_table { USERID = _currentUserService.GetCurrentUserID() });
+                        var count = Convert.ToInt32(_fDbContext.FetchBaseDbLogic().FetchDataObject("select ifnull(max(cast(substring_index(CODE,'_',-1) as signed))+1,0) from tbl_table where USERID=" + _currentUserService.GetCurrentUserID()));
                         td.CODE = "tbl_" + _currentUserService.GetCurrentUserID().ToString() + "_" + count.ToString();
                         td.ADDTIME = DateTime.Now;
                         td.GUID = System.Guid.NewGuid().ToString();
@@ -657,7 +657,7 @@ namespace Business.Table
                     else//新建字段定义
                     {
 
-                        var count = this._fDbContext.Tbl_field.FetchCount(new Tbl_field { TABLEID = UtilHelper.ConvertExt.ToInt(rptt.ID), USERID = _currentUserService.GetCurrentUserID() });
+                        var count = Convert.ToInt32(_fDbContext.FetchBaseDbLogic().FetchDataObject("select ifnull(max(cast(substring_index(CODE,'_',-1) as signed))+1,0) from tbl_field where TABLEID=" + UtilHelper.ConvertExt.ToInt(rptt.ID)));
                         tf.CODE = "field_" + count.ToString();
                         tf.ADDTIME = DateTime.Now;
                         tf.GUID = System.Guid.NewGuid().ToString();
