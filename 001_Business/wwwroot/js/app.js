@@ -99,3 +99,12 @@ async function del(url, id, done) {
 
 function a(href, text) { return '<a href="' + esc(href) + '">' + esc(text) + '</a> '; }
 function btn(onclick, text) { return '<button onclick="' + esc(onclick) + '">' + esc(text) + '</button> '; }
+
+// The table of a statistic report: a row per Y title (Model rows by keycode), a column per value of the X titles.
+function crossTable(el, r) {
+    const rows = r.Model || [];
+    const cols = rows.length ? Object.keys(rows[0]).filter(k => k !== 'keycode') : [];
+    const name = (list, code) => ((list || []).find(k => k.Code === code) || { Name: code }).Name;
+    table(el, rows.map(row => Object.assign({}, row, { keycode: name(r.Obj2, row.keycode) })),
+        [['keycode', '']].concat(cols.map(c => [c, name(r.Obj, c.substring(2))])));
+}

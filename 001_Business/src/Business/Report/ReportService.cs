@@ -188,7 +188,7 @@ public partial class ReportService : IReportService
 
             var resources = _fDbContext.Org_resource.FetchList(new Org_resource() { RESOURCETYPE = 1, USERID = _currentUserService.GetCurrentUserID() });
 
-            var maxid = resources.Max(p => p.ID.ToInt());
+            var maxid = resources.Count == 0 ? 0 : resources.Max(p => p.ID.ToInt());
 
             foreach (var item in resources)
             {
