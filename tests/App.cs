@@ -18,9 +18,15 @@ public sealed class App : WebApplicationFactory<Program>
 {
     public const string Password = "abc123";
 
+    /// <summary>
+    /// The web root of the program under test (uploads, plug-ins), apart from the project's own wwwroot.
+    /// </summary>
+    public static readonly string WebRoot = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "enterprise-wwwroot-" + Environment.ProcessId)).FullName;
+
     protected override void ConfigureWebHost(IWebHostBuilder builder)
     {
         builder.UseContentRoot(Path.Combine(Db.Root, "001_Business"));
+        builder.UseWebRoot(WebRoot);
         builder.UseSetting("ConnectionStrings:FDbcontext", Db.ConnectionString);
     }
 

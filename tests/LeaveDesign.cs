@@ -13,7 +13,7 @@ namespace Tests;
 /// </summary>
 public class LeaveDesign
 {
-    public int AppId, TableId, FormId, ListId, DicType;
+    public int AppId, TableId, FormId, ListId, DicType, Catalogue, Menu, Role;
     public string TableCode;
     public Tbl_field Reason, Days, Start, Kind;
 
@@ -34,6 +34,29 @@ public class LeaveDesign
         Kind = Field(app, tables, new AddFieldDto { NAME = "假别", TYPE = "1", ZDBS = DicType.ToString(), SORT = "4" });
         FormId = (int)app.Data.Rpt_report.Fetch(new Rpt_report { TABLEID = TableId, TYPE = 1 }).ID;
         ListId = (int)app.Data.Rpt_report.Fetch(new Rpt_report { TABLEID = TableId, TYPE = 2 }).ID;
+    }
+
+    /// <summary>
+    /// A catalogue and a menu on the list report with buttons on the form report (add 1, edit 2, view 4,
+    /// audit 5, import 7), a role holding all of them with the whole data scope, given to the users.
+    /// </summary>
+    public LeaveDesign WithMenu(App app, Session s, params Org_user[] users)
+    {
+        IPrivilegeService privileges = s.Get<IPrivilegeService>();
+        Catalogue = Id(privileges.AddResource(new AddResourceDto { PID = AppId.ToString(), NAME = "日常", RESTYPE = "2" }));
+        Menu = Id(privileges.AddResource(new AddResourceDto { PID = Catalogue.ToString(), NAME = "请假", RESTYPE = "3", RPTID = ListId.ToString() }));
+        var ids = new List<int> { AppId, Catalogue, Menu };
+        foreach (string action in new[] { "1", "2", "4", "5", "7" })
+        {
+            ids.Add(Id(privileges.AddResource(new AddResourceDto { PID = Menu.ToString(), NAME = "按钮" + action, RESTYPE = "4", RPTID = FormId.ToString(), ACTIONID = action })));
+        }
+        Role = Id(privileges.AddRole(new AddRoleDto { NAME = "员工", DATASCOPETYPE = "3", RES = string.Join("#", ids.Select(x => "0," + x + ",0")) }));
+        foreach (Org_user user in users)
+        {
+            user.ROLEIDS = Role.ToString();
+            app.Data.Org_user.Update(user);
+        }
+        return this;
     }
 
     private Tbl_field Field(App app, ITableService tables, AddFieldDto dto)

@@ -27,8 +27,9 @@ function table(el, rows, cols, links) {
     el.innerHTML = h + '</table>';
 }
 
-// A paged list from a Result<T>: body gets PAGEINDEX and KEYWORD.
-async function list(el, url, body, cols, links) {
+// A paged list from a Result<T>: body (or what body() returns) gets PAGEINDEX and KEYWORD;
+// shape(r) may give the rows and columns of an answer that is not a plain Result<T>.
+async function list(el, url, body, cols, links, shape) {
     let page = 1;
     const pager = document.createElement('div');
     const grid = document.createElement('div');
@@ -36,8 +37,9 @@ async function list(el, url, body, cols, links) {
     el.append(pager, grid);
     const [kw, find, prev, info, next] = pager.children;
     async function load() {
-        const r = await post(url, Object.assign({}, body, { PAGEINDEX: String(page), KEYWORD: kw.value }));
-        table(grid, r.Data, cols, links);
+        const r = await post(url, Object.assign({}, typeof body === 'function' ? body() : body, { PAGEINDEX: String(page), KEYWORD: kw.value }));
+        const s = shape ? shape(r) : { rows: r.Data, cols: cols };
+        table(grid, s.rows, s.cols, links);
         const pages = Math.max(1, Math.ceil((r.Total || 0) / (r.PageSize || 1)));
         info.textContent = page + ' / ' + pages + ' (' + (r.Total || 0) + ')';
         prev.disabled = page <= 1;
@@ -107,4 +109,45 @@ function crossTable(el, r) {
     const name = (list, code) => ((list || []).find(k => k.Code === code) || { Name: code }).Name;
     table(el, rows.map(row => Object.assign({}, row, { keycode: name(r.Obj2, row.keycode) })),
         [['keycode', '']].concat(cols.map(c => [c, name(r.Obj, c.substring(2))])));
+}
+
+function q(name) { return new URLSearchParams(location.search).get(name) || ''; }
+
+// Inputs for FetchData's FormField list by CONTROLTYPE: 2 textarea, 3 dictionary, 4/5 files, 8 date, 7/9 "name#id", else text.
+function formFields(el, fields, readonly) {
+    el.innerHTML = fields.map(f => {
+        const v = f.FIELDVALUE || '', ro = readonly ? ' disabled' : '', req = f.REQUIRED ? ' required' : '';
+        const name = ' name="' + esc(f.FIELDCODE) + '"' + ro + req;
+        let input;
+        if (f.CONTROLTYPE == 2) input = '<textarea' + name + '>' + esc(v) + '</textarea>';
+        else if (f.CONTROLTYPE == 3) input = '<select' + name + '><option value=""></option>' + (f.KEYS || []).map(k => '<option value="' + esc(k.Code) + '"' + (k.Code == v ? ' selected' : '') + '>' + esc(k.Name) + '</option>').join('') + '</select>';
+        else if (f.CONTROLTYPE == 4 || f.CONTROLTYPE == 5) input = '<input type="hidden"' + name + ' value="' + esc(v) + '">'
+            + (f.KEYS || []).map(k => a('/Affix/Download?fileGuid=' + k.Code, k.Name.split('#')[1])).join('')
+            + (readonly ? '' : '<input type="file" onchange="upload(this, \'' + esc(f.FIELDCODE) + '\')">');
+        else if (f.CONTROLTYPE == 8) input = '<input type="date"' + name + ' value="' + esc(v.substring(0, 10)) + '">';
+        else input = '<input' + name + ' value="' + esc(f.CONTROLTYPE == 7 || f.CONTROLTYPE == 9 ? v.split('#').pop() : v) + '">';
+        return '<label><span>' + esc(f.FIELDNAME) + (f.REQUIRED ? ' *' : '') + '</span>' + input + '</label>';
+    }).join('');
+}
+
+// Uploads a file into the attachment group held by the hidden input of a form field.
+async function upload(input, code) {
+    const group = input.form.elements[code];
+    const data = new FormData();
+    data.append('file', input.files[0]);
+    data.append('issmall', '1');
+    data.append('affixguid', group.value);
+    const r = await (await fetch('/Affix/Upload', { method: 'POST', body: data })).json();
+    if (r.id) { group.value = r.affixguid; msg('已上传 ' + r.origname, true); }
+    return r;
+}
+
+// The flow chart of a record: each node with its state, then the history.
+async function flowChart(el, rptid, id) {
+    const r = await post('/Flow/FetchFlowChartDS', { RPTID: String(rptid), ID: String(id) });
+    if (!r.Success) return;
+    const cols = [['NODENAME', '节点'], ['STATUS', '状态'], ['ACTORNAME', '处理人'], ['OPINION', '意见'], ['ACTTIME', '时间']];
+    el.innerHTML = '<div></div><div></div>';
+    table(el.firstChild, r.Data[0].REALDS, cols);
+    table(el.lastChild, r.Data[0].HISTORYDS, cols);
 }

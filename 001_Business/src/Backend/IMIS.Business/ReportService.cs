@@ -408,18 +408,98 @@ namespace Business.Report
             }
             return r;
         }
+        /// <summary>
+        /// 删除一条数据：与修改数据相同，需有报表的菜单权限，非管理员只能删除自己添加的数据
+        /// </summary>
         public Result DelData(DelDataDto data)
         {
-            return null;
-        }
-        public Result ImportData(ImportDataDto data)
-        {
-            return null;
+            Result r = new Result();
+            try
+            {
+                if (!_privilegeService.ResourceIsPermit(new ResourceIsPermitDto() { rptid = data.RPTID, threenavid = data.THREENAVID }).Success)
+                { r.Success = false; r.ErrorString = "    无权！"; return r; }
+                var tblEntity = FetchTableByRPTID(data.RPTID.ToInt());
+                if (tblEntity == null) { r.Success = false; r.ErrorString = "无 tbl"; return r; }
+                object adduserid = _fDbContext.FetchBaseDbLogic().FetchDataObject("select adduserid from " + tblEntity.CODE + " where id=" + data.ID.ToInt());
+                if (adduserid == null) { r.Success = false; r.ErrorString = "未找到！"; return r; }
+                if (!_currentUserService.IsAdmin() && adduserid.ToString() != _currentUserService.GetCurrentUserID().ToString())
+                { r.Success = false; r.ErrorString = "    无权！"; return r; }
+                var er = _fDbContext.FetchBaseDbLogic().ExecuteSQLWithResult("delete from " + tblEntity.CODE + " where id=" + data.ID.ToInt());
+                r.Success = er.Success; r.ErrorString = er.ResultString;
+            }
+            catch (Exception ex)
+            {
+                r.Success = false; r.ErrorString = ex.ToString();
+            }
+            return r;
         }
 
+        /// <summary>
+        /// 读取上传的导入文件（CSV，首行为表单字段名称），Obj为各行按字段编码的值
+        /// </summary>
+        public Result ImportData(ImportDataDto data)
+        {
+            Result r = new Result();
+            try
+            {
+                r.Obj = Fetch_Import_Rows(data.RPTID.ToInt(), data.FILEGUID);
+                r.Success = true;
+            }
+            catch (Exception ex)
+            {
+                r.Success = false; r.ErrorString = ex.Message;
+            }
+            return r;
+        }
+
+        /// <summary>
+        /// 确认导入：导入文件的每一行按添加数据保存，Obj为导入的行数
+        /// </summary>
         public Result ImportDataOK(ImportDataOKDto data)
         {
-            return null;
+            Result r = new Result();
+            try
+            {
+                int count = 0;
+                foreach (var row in Fetch_Import_Rows(data.RPTID.ToInt(), data.FILEGUID))
+                {
+                    Result<int> added = AddData(new AddDataDto() { RPTID = data.RPTID, THREENAVID = data.THREENAVID }, JsonSerializer.SerializeToElement(row));
+                    if (!added.Success) { r.Success = false; r.ErrorString = "第" + (count + 1) + "行：" + added.ErrorString; return r; }
+                    count++;
+                }
+                r.Obj = count;
+                r.Success = true;
+            }
+            catch (Exception ex)
+            {
+                r.Success = false; r.ErrorString = ex.Message;
+            }
+            return r;
+        }
+
+        public List<Dictionary<string, string>> Fetch_Import_Rows(int rptid, string fileguid)
+        {
+            Ot_Affix affix = _fDbContext.Ot_Affix.Fetch(new Ot_Affix { GUID = fileguid });
+            if (affix == null) { throw new Exception("未找到导入文件！"); }
+            List<Tbl_field> fields = FetchFieldListByRPTID(rptid, "HBDZD");
+            List<List<string>> lines = new List<List<string>>();
+            List<string> line = new List<string>();
+            string text = System.IO.File.ReadAllText(System.IO.Path.Combine(_webHostEnvironment.WebRootPath, "Affix", "file", affix.CURNAME)) + "\n";
+            string cell = "";
+            bool quoted = false;
+            for (int i = 0; i < text.Length; i++)
+            {
+                char c = text[i];
+                if (quoted && c == '"' && i + 1 < text.Length && text[i + 1] == '"') { cell += c; i++; }
+                else if (c == '"') { quoted = !quoted; }
+                else if (!quoted && c == ',') { line.Add(cell); cell = ""; }
+                else if (!quoted && c == '\n') { line.Add(cell.TrimEnd('\r')); cell = ""; if (line.Exists(v => v != "")) { lines.Add(line); } line = new List<string>(); }
+                else { cell += c; }
+            }
+            if (lines.Count == 0) { throw new Exception("导入文件为空！"); }
+            var codes = lines[0].Select(name => fields.FirstOrDefault(f => f.NAME == name.Trim())?.CODE).ToList();
+            return lines.Skip(1).Select(l => codes.Select((code, i) => new { code, value = i < l.Count ? l[i] : "" })
+                .Where(x => x.code != null).ToDictionary(x => x.code, x => x.value)).ToList();
         }
 		public List<ExtendPro> Fetch_ExtendPro_List(int rptid)
 		{

@@ -69,11 +69,11 @@ namespace Business.Affix
         public IActionResult Download([FromQuery] string fileGuid)
         {
             Ot_Affix ot_affix = _fDbContext.Ot_Affix.Fetch(new Ot_Affix { GUID = fileGuid });
-            if (ot_affix == null)
+            if (ot_affix == null || !_affixService.CanReadAffix(ot_affix.CURNAME))
             {
                 return NotFound();
             }
-            string fileFullName = _webHostEnvironment.WebRootPath + "\\affix\\file\\" + ot_affix.CURNAME;
+            string fileFullName = Path.Combine(_webHostEnvironment.WebRootPath, "Affix", "file", ot_affix.CURNAME);
             if (!System.IO.File.Exists(fileFullName))
             {
                 return NotFound();

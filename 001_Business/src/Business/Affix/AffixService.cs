@@ -22,7 +22,7 @@ namespace Business.Affix
         public FileURL Upload(UploadDto dto, IFormCollection formCollection)
         {
             FileURL r = new FileURL();
-            string wwwroot = _webHostEnvironment.WebRootPath + "\\Affix\\file";
+            string wwwroot = Path.Combine(_webHostEnvironment.WebRootPath, "Affix", "file");
             if (!Directory.Exists(wwwroot))
             {
                 Directory.CreateDirectory(wwwroot);
@@ -39,7 +39,7 @@ namespace Business.Affix
                 IFormFile file = formCollection.Files[0];
                 string fileext = Path.GetExtension(file.FileName);
                 string filename = String.Format("{0}{1}", Path.GetFileNameWithoutExtension(file.FileName) + "_" + DateTime.Now.ToString("yyyyMMddhhmmssffff"), fileext);
-                string fn = String.Format("{0}\\{1}", wwwroot, filename);
+                string fn = Path.Combine(wwwroot, filename);
                 using (var stream = new FileStream(fn, FileMode.Create))
                 {
                     file.CopyTo(stream);
@@ -120,12 +120,12 @@ namespace Business.Affix
                 }
                 pieceFiles = pieceFiles.OrderBy(p => p.Index).ToList();
 
-                string wwwroot = _webHostEnvironment.WebRootPath + "\\";
+                string wwwroot = _webHostEnvironment.WebRootPath;
                 string fileext = Path.GetExtension(fullName);
                 r.ext = fileext;
                 r.origname = fullName;
                 string filename = String.Format("{0}{1}", Path.GetFileNameWithoutExtension(fullName) + "_" + DateTime.Now.ToString("yyyyMMddhhmmssffff"), fileext);
-                fullName = String.Format("{0}\\{1}", wwwroot + "Affix\\file", filename);
+                fullName = Path.Combine(wwwroot, "Affix", "file", filename);
                 FileMerge(pieceFiles, fullName);
                 r.currname = filename;
                 r.url = "\\Affix\\file\\" + filename;
@@ -179,10 +179,10 @@ namespace Business.Affix
                 throw new Exception("文件列表为空");
             }
 
-            string wwwroot = _webHostEnvironment.WebRootPath + "\\";
+            string wwwroot = _webHostEnvironment.WebRootPath;
             foreach (PieceFile f in files)
             {
-                if (!System.IO.File.Exists(wwwroot + f.FileName))
+                if (!System.IO.File.Exists(Path.Combine(wwwroot, f.FileName.TrimStart('\\').Replace('\\', Path.DirectorySeparatorChar))))
                 {
                     throw new Exception(String.Format("文件{0}不存在", f.FileName));
                 }
@@ -196,7 +196,7 @@ namespace Business.Affix
                 FileStream fileStream_piece = null;
                 for (int i = 0; i < files.Count; i++)
                 {
-                    string f = wwwroot + files[i].FileName;
+                    string f = Path.Combine(wwwroot, files[i].FileName.TrimStart('\\').Replace('\\', Path.DirectorySeparatorChar));
                     fileStream_piece = new FileStream(f, FileMode.Open);
                     while ((len = fileStream_piece.Read(buffer, 0, buffer.Length)) > 0)
                     {
@@ -242,7 +242,7 @@ namespace Business.Affix
                 Fdb.Model.ExecuteResult er = _fDbContext.Ot_Affix.Delete(ot_affix);
                 if (er.Success == true)
                 {
-                    string fn = _webHostEnvironment.WebRootPath + "~\\affix\\file\\" + ot_affix.CURNAME;
+                    string fn = Path.Combine(_webHostEnvironment.WebRootPath, "Affix", "file", ot_affix.CURNAME);
                     if (System.IO.File.Exists(fn))
                     {
                         System.IO.File.Delete(fn);
@@ -272,7 +272,7 @@ namespace Business.Affix
             {
                 int intPieceTotal = pieceTotal.ToInt();
                 int intPieceIndex = pieceIndex.ToInt();
-                string wwwroot = _webHostEnvironment.WebRootPath + "~\\Affix\\file";
+                string wwwroot = Path.Combine(_webHostEnvironment.WebRootPath, "Affix", "file");
                 if (!Directory.Exists(wwwroot))
                 {
                     Directory.CreateDirectory(wwwroot);
@@ -295,9 +295,9 @@ namespace Business.Affix
                 #endregion
                 string fsExtension = System.IO.Path.GetExtension(fileName);
                 //文件都用类似"xxx_xxx.ext"文件名保存
-                string fileSaveFullName = wwwroot + "\\" + System.IO.Path.GetFileNameWithoutExtension(fileName) + "_" + affixGuid + fsExtension;
+                string fileSaveFullName = Path.Combine(wwwroot, System.IO.Path.GetFileNameWithoutExtension(fileName) + "_" + affixGuid + fsExtension);
 
-                using (System.IO.FileStream fs = new FileStream(fileSaveFullName, System.IO.FileMode.Create))
+                using (System.IO.FileStream fs = new FileStream(fileSaveFullName, intPieceIndex == 0 ? System.IO.FileMode.Create : System.IO.FileMode.Append))
                 {
                     file.CopyTo(fs);
                 }

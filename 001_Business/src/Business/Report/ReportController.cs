@@ -203,7 +203,8 @@ namespace Business.Report
         [HttpPost]
         public IActionResult Down_IMPTL([FromBody] DownIMPTLDto dto)
         {
-            return null;
+            string header = string.Join(",", _reportService.FetchFieldListByRPTID(Convert.ToInt32(dto.RPTID), "HBDZD").Select(p => p.NAME)) + "\r\n";
+            return File(System.Text.Encoding.UTF8.GetPreamble().Concat(System.Text.Encoding.UTF8.GetBytes(header)).ToArray(), "text/csv", "import.csv");
 
         }
 

@@ -2,5 +2,13 @@ namespace Model;
 
 public class ImportDataDto
 {
+    #region
 
+    public string RPTID { get; set; }
+
+    public string THREENAVID { get; set; }
+
+    public string FILEGUID { get; set; }
+
+    #endregion
 }

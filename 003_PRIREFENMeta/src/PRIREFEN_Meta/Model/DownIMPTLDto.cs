@@ -4,5 +4,7 @@ public class DownIMPTLDto
 {
     #region
 
+    public string RPTID { get; set; }
+
     #endregion
 }
