@@ -104,7 +104,7 @@ namespace Business.Flow
 
 
                 List<Org_resource> resourceList = _fDbContext.Org_resource.FetchList(new Org_resource() { RESOURCETYPE = 1 });
-                int maxResourceId = resourceList.Max(p => p.ID.ToInt());
+                int maxResourceId = resourceList.Count == 0 ? 0 : resourceList.Max(p => p.ID.ToInt());
 
                 foreach (Org_resource resource in resourceList)
                 {
