@@ -16,6 +16,12 @@ function msg(text, ok) {
 
 function $(id) { return document.getElementById(id); }
 
+// The one record that a Fetch... action answers for an ID, or an empty object when it finds none.
+async function one(url, id) {
+    const r = await post(url, { ID: id });
+    return r.Success ? r.Data[0] : {};
+}
+
 function esc(v) { return v == null ? '' : String(v).replace(/[&<>"]/g, c => ({ '&': '&amp;', '<': '&lt;', '>': '&gt;', '"': '&quot;' })[c]); }
 
 // A table of rows; cols is [[key, title], ...]; links(row) returns extra HTML for the last cell.
