@@ -2,6 +2,7 @@ using Business.Depart;
 using Business.UtilHelper;
 using Model;
 using Xunit;
+using static Tests.LeaveDesign;
 
 namespace Tests.Depart;
 
@@ -11,12 +12,6 @@ public class DepartTests
     private readonly App app;
 
     public DepartTests(App app) => this.app = app;
-
-    private static int Id(Result<int> r)
-    {
-        Assert.True(r.Success, r.ErrorString);
-        return r.Data[0];
-    }
 
     [Fact]
     public void DepartmentsAddFetchListTreeAndDelete()

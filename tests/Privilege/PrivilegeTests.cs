@@ -1,6 +1,7 @@
 using Business.Privilege;
 using Model;
 using Xunit;
+using static Tests.LeaveDesign;
 
 namespace Tests.Privilege;
 
@@ -10,12 +11,6 @@ public class PrivilegeTests
     private readonly App app;
 
     public PrivilegeTests(App app) => this.app = app;
-
-    private static int Id(Result<int> r)
-    {
-        Assert.True(r.Success, r.ErrorString);
-        return r.Data[0];
-    }
 
     /// <summary>
     /// An application with a catalogue, a menu on report 7 and an add button, made by a new administrator.

@@ -3,6 +3,7 @@ using Business.Setting;
 using Business.UtilHelper;
 using Model;
 using Xunit;
+using static Tests.LeaveDesign;
 
 namespace Tests.Setting;
 
@@ -12,12 +13,6 @@ public class SettingTests
     private readonly App app;
 
     public SettingTests(App app) => this.app = app;
-
-    private static int Id(Result<int> r)
-    {
-        Assert.True(r.Success, r.ErrorString);
-        return r.Data[0];
-    }
 
     [Fact]
     public void DictionaryTypesAndDictionaries()

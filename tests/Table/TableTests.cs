@@ -3,6 +3,7 @@ using Business.Table;
 using Fdb.Model;
 using Model;
 using Xunit;
+using static Tests.LeaveDesign;
 
 namespace Tests.Table;
 
@@ -12,12 +13,6 @@ public class TableTests
     private readonly App app;
 
     public TableTests(App app) => this.app = app;
-
-    private static int Id(Result<int> r)
-    {
-        Assert.True(r.Success, r.ErrorString);
-        return r.Data[0];
-    }
 
     private string ColumnType(string table, string column) => app.Data.FetchBaseDbLogic().FetchDataObject(
         "select column_type from information_schema.columns where table_schema=database() and table_name='" + table + "' and column_name='" + column + "'")?.ToString();
