@@ -144,6 +144,16 @@ namespace Fdb
             return ht;
         }
 
+        private string KeyWhere
+        {
+            get { return " where " + KeyName + "=" + Prefix + KeyName; }
+        }
+
+        private ExecuteResult DeleteByKey(object value)
+        {
+            return RunWithResult("delete from " + _TableName + KeyWhere, KeyParams(value), cmd => cmd.ExecuteNonQuery());
+        }
+
         public override ExecuteResult TestConnnection()
         {
             return RunWithResult(string.Empty, null, cmd => 1);
@@ -264,32 +274,32 @@ namespace Fdb
             values.Remove(KeyName);
             string sets = string.Join(",", values.Keys.Cast<string>().Select(k => k + "=" + Prefix + k));
             values.Add(KeyName, _KeyProper.GetValue(t, null));
-            return RunWithResult("update " + _TableName + " set " + sets + " where " + KeyName + "=" + Prefix + KeyName, values, cmd => cmd.ExecuteNonQuery());
+            return RunWithResult("update " + _TableName + " set " + sets + KeyWhere, values, cmd => cmd.ExecuteNonQuery());
         }
 
         public override ExecuteResult Delete(long id)
         {
-            return RunWithResult("delete from " + _TableName + " where " + KeyName + "=" + Prefix + KeyName, KeyParams(id), cmd => cmd.ExecuteNonQuery());
+            return DeleteByKey(id);
         }
 
         public override ExecuteResult Delete(Guid guid)
         {
-            return RunWithResult("delete from " + _TableName + " where " + KeyName + "=" + Prefix + KeyName, KeyParams(guid.ToString()), cmd => cmd.ExecuteNonQuery());
+            return DeleteByKey(guid.ToString());
         }
 
         public override ExecuteResult Delete(T t)
         {
-            return RunWithResult("delete from " + _TableName + " where " + KeyName + "=" + Prefix + KeyName, KeyParams(_KeyProper.GetValue(t, null)), cmd => cmd.ExecuteNonQuery());
+            return DeleteByKey(_KeyProper.GetValue(t, null));
         }
 
         public override T Fetch(long id)
         {
-            return Fetch("select * from " + _TableName + " where " + KeyName + "=" + Prefix + KeyName, KeyParams(id));
+            return Fetch("select * from " + _TableName + KeyWhere, KeyParams(id));
         }
 
         public override T Fetch(Guid guid)
         {
-            return Fetch("select * from " + _TableName + " where " + KeyName + "=" + Prefix + KeyName, KeyParams(guid.ToString()));
+            return Fetch("select * from " + _TableName + KeyWhere, KeyParams(guid.ToString()));
         }
 
         public override T Fetch(string sql)
