@@ -12,6 +12,35 @@ namespace Business.Table
             _tableService = tableService;
         }
 
+        #region View
+
+        public IActionResult AppTblTree()
+        {
+            return View();
+        }
+
+        public IActionResult TableAdd([FromQuery] string id, string appid)
+        {
+            ViewBag.id = id;
+            ViewBag.appid = appid;
+            return View();
+        }
+
+        public IActionResult FieldList([FromQuery] string pid)
+        {
+            ViewBag.pid = pid;
+            return View();
+        }
+
+        public IActionResult FieldAdd([FromQuery] string id, string pid)
+        {
+            ViewBag.id = id;
+            ViewBag.pid = pid;
+            return View();
+        }
+
+        #endregion
+
         [HttpPost]
         public IActionResult FetchTableList([FromBody] FetchTableListDto dto)
         {
