@@ -119,7 +119,7 @@ function crossTable(el, r) {
 
 function q(name) { return new URLSearchParams(location.search).get(name) || ''; }
 
-// Inputs for FetchData's FormField list by CONTROLTYPE: 2 textarea, 3 dictionary, 4/5 files, 8 date, 7/9 "name#id", else text.
+// Inputs for FetchData's FormField list by CONTROLTYPE: 2 textarea, 3 dictionary, 4/5 files, 8 date (MM/dd/yyyy as yyyy-MM-dd), 7/9 "name#id", else text.
 function formFields(el, fields, readonly) {
     el.innerHTML = fields.map(f => {
         const v = f.FIELDVALUE || '', ro = readonly ? ' disabled' : '', req = f.REQUIRED ? ' required' : '';
@@ -130,7 +130,7 @@ function formFields(el, fields, readonly) {
         else if (f.CONTROLTYPE == 4 || f.CONTROLTYPE == 5) input = '<input type="hidden"' + name + ' value="' + esc(v) + '">'
             + (f.KEYS || []).map(k => a('/Affix/Download?fileGuid=' + k.Code, k.Name.split('#')[1])).join('')
             + (readonly ? '' : '<input type="file" onchange="upload(this, \'' + esc(f.FIELDCODE) + '\')">');
-        else if (f.CONTROLTYPE == 8) input = '<input type="date"' + name + ' value="' + esc(v.substring(0, 10)) + '">';
+        else if (f.CONTROLTYPE == 8) input = '<input type="date"' + name + ' value="' + esc(v.replace(/^(\d+)\/(\d+)\/(\d{4}).*/, (s, m, d, y) => y + '-' + m.padStart(2, '0') + '-' + d.padStart(2, '0')).substring(0, 10)) + '">';
         else input = '<input' + name + ' value="' + esc(f.CONTROLTYPE == 7 || f.CONTROLTYPE == 9 ? v.split('#').pop() : v) + '">';
         return '<label><span>' + esc(f.FIELDNAME) + (f.REQUIRED ? ' *' : '') + '</span>' + input + '</label>';
     }).join('');
