@@ -1,7 +1,8 @@
 #!/usr/bin/env bash
 # Installs MariaDB (and libgdiplus, for image widths on upload) from Debian's packages when missing,
 # starts it on 127.0.0.1:3306 with lower_case_table_names=1, creates the database and user that
-# the connection string in 001_Business/appsettings.json names, and loads db/schema.sql.
+# the connection string in 001_Business/appsettings.json names (with the databases <name>_…, for tests that
+# need an empty one), and loads db/schema.sql.
 # Runs as root with no standard input; a second run keeps the data.
 set -euo pipefail
 root=$(cd "$(dirname "$0")/.." && pwd)
@@ -53,6 +54,8 @@ CREATE USER IF NOT EXISTS '$user'@'127.0.0.1' IDENTIFIED BY '$pwd';
 CREATE USER IF NOT EXISTS '$user'@'localhost' IDENTIFIED BY '$pwd';
 GRANT ALL ON \`$db\`.* TO '$user'@'127.0.0.1';
 GRANT ALL ON \`$db\`.* TO '$user'@'localhost';
+GRANT ALL ON \`$db\_%\`.* TO '$user'@'127.0.0.1';
+GRANT ALL ON \`$db\_%\`.* TO '$user'@'localhost';
 SQL
 client "$db" < "$root/db/schema.sql"
 echo "MariaDB is up on 127.0.0.1:${port:-3306}, database $db, schema loaded"

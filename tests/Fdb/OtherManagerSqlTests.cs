@@ -10,20 +10,24 @@ namespace Tests.Fdb;
 /// </summary>
 public class OtherManagerSqlTests
 {
-    private class SqlServerText : global::Fdb.SqlServer.Manager<FdbItem>
+    internal class SqlServerText : global::Fdb.SqlServer.Manager<FdbItem>
     {
         public SqlServerText() : base("Data Source=none", DatabaseType.SqlServer) { }
         public string Page(string sort) => PageSql("select t.* from FdbItem t", sort, 20, 10);
         public string IdSql => NewIdSql;
         public DbConnection Connection => CreateConnection(connectionString);
+        public string Sql;
+        public override ExecuteResult ExecuteSQLWithResult(string sql) { Sql = sql; return new ExecuteResult { Success = true }; }
     }
 
-    private class OracleText : global::Fdb.Oracle.Manager<SeqItem>
+    internal class OracleText : global::Fdb.Oracle.Manager<SeqItem>
     {
         public OracleText() : base("Data Source=none", DatabaseType.Oracle) { }
         public string Page(string sort) => PageSql("select t.* from SeqItem t", sort, 20, 10);
         public string IdSql => NewIdSql;
         public DbCommand Command(NHashtable ht) => CreateCommand(CreateConnection(connectionString), "select 1 from dual where ID=:ID", ht);
+        public string Sql;
+        public override ExecuteResult ExecuteSQLWithResult(string sql) { Sql = sql; return new ExecuteResult { Success = true }; }
     }
 
     public class SeqItem

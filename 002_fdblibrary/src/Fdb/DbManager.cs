@@ -42,6 +42,36 @@ namespace Fdb
             return sql + (string.IsNullOrEmpty(sortClause) ? "" : " order by " + sortClause) + " limit " + pageSize + " offset " + offset;
         }
 
+        /// <summary>
+        /// 自增主键列的类型与约束
+        /// </summary>
+        protected virtual string KeyColumn
+        {
+            get { return "bigint not null auto_increment primary key"; }
+        }
+
+        /// <summary>
+        /// 属性类型对应的列类型：整数、长整数、数字、浮点、日期，其余为文本
+        /// </summary>
+        protected virtual string ColumnType(Type type)
+        {
+            switch (type.Name)
+            {
+                case "Int32":
+                    return "int";
+                case "Int64":
+                    return "bigint";
+                case "Decimal":
+                    return "decimal(18,2)";
+                case "Double":
+                    return "double";
+                case "DateTime":
+                    return "datetime";
+                default:
+                    return "varchar(255)";
+            }
+        }
+
         protected string Prefix
         {
             get { return _DatabaseType == DatabaseType.Oracle ? ":" : "@"; }
@@ -152,6 +182,15 @@ namespace Fdb
         private ExecuteResult DeleteByKey(object value)
         {
             return RunWithResult("delete from " + _TableName + KeyWhere, KeyParams(value), cmd => cmd.ExecuteNonQuery());
+        }
+
+        /// <summary>
+        /// 按实体T的属性新建其表：[DbKey]属性为自增主键，列类型取自属性类型
+        /// </summary>
+        public override ExecuteResult CreateTable()
+        {
+            IEnumerable<string> columns = GetPropertyInfoArray().Select(p => p.Name + " " + (p.Name == _KeyProper?.Name ? KeyColumn : ColumnType(Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType)));
+            return ExecuteSQLWithResult("create table " + _TableName + " (" + string.Join(", ", columns) + ")");
         }
 
         public override ExecuteResult TestConnnection()

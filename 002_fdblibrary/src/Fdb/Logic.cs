@@ -91,6 +91,8 @@ namespace Fdb
 
         public ExecuteResult CreateTable(string tableName) => Handler.CreateTable(tableName);
 
+        public ExecuteResult CreateTable() => Handler.CreateTable();
+
         public ExecuteResult ModifyTable(string oldTableName, string newTableName) => Handler.ModifyTable(oldTableName, newTableName);
 
         public bool IsFieldExist(FieldClass field) => Handler.IsFieldExist(field);

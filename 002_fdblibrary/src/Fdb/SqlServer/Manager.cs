@@ -36,6 +36,24 @@ namespace Fdb.SqlServer
             return sql + " order by " + (string.IsNullOrEmpty(sortClause) ? "(select null)" : sortClause) + " offset " + offset + " rows fetch next " + pageSize + " rows only";
         }
 
+        protected override string KeyColumn
+        {
+            get { return "bigint identity(1,1) primary key"; }
+        }
+
+        protected override string ColumnType(System.Type type)
+        {
+            switch (type.Name)
+            {
+                case "Double":
+                    return "float";
+                case "String":
+                    return "nvarchar(255)";
+                default:
+                    return base.ColumnType(type);
+            }
+        }
+
         public override List<TableClass> GetDbTableList(string dbname)
         {
             NHashtable ht = new NHashtable();

@@ -26,6 +26,11 @@ namespace Fdb.Sqlite
             get { return "select last_insert_rowid()"; }
         }
 
+        protected override string KeyColumn
+        {
+            get { return "integer primary key autoincrement"; }
+        }
+
         public override List<TableClass> GetDbTableList(string dbname)
         {
             List<TableClass> list = new List<TableClass>();
