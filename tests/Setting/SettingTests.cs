@@ -111,6 +111,7 @@ public class SettingTests
 
         JsonElement one = App.Post(client, "/Setting/FetchLog", new { ID = entry.GetProperty("ID").GetInt64().ToString() });
         Assert.Equal("localhost/Setting/DicTree", one.GetProperty("Data")[0].GetProperty("URL").GetString());
+        Assert.Equal("字典列表页面", one.GetProperty("Data")[0].GetProperty("PAGENAME").GetString());
         Assert.Equal("未找到！", App.Post(client, "/Setting/FetchLog", new { ID = "-5" }).GetProperty("ErrorString").GetString());
     }
 }

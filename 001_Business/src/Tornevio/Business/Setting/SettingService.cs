@@ -980,25 +980,9 @@ namespace Business.Setting
                 {
                     pagedQuery.SortClause = "id desc";
                 }
-                var host = _httpContextAccessor.HttpContext.Request.Host.Value;
-                var arr = CreateURLList();
                 foreach (var o in _fDbContext.Sz_accesslog.FetchPageList(model, pagedQuery))
                 {
-                    var e = new Sz_accesslog_EX(o);
-                    foreach (var m in arr)
-                    {
-                        var s = "/" + m.Code;
-
-                        if (o.URL.StartsWith(host) && o.URL.EndsWith(s, StringComparison.OrdinalIgnoreCase))
-                        {
-                            e.PAGENAME = m.Name;
-                        }
-                    }
-                    if (string.IsNullOrEmpty(e.PAGENAME))
-                    {
-                        e.PAGENAME = "其他";
-                    }
-                    result.Data.Add(e);
+                    result.Data.Add(CreateLogEX(o));
                 }
                 result.Success = true;
                 result.Total = _fDbContext.Sz_accesslog.FetchCount(pagedQuery);
@@ -1011,6 +995,30 @@ namespace Business.Setting
             }
             return result;
 
+        }
+
+        /// <summary>
+        /// 日志项及其页面名：本站URL以页面的action结尾的，取该页面名，否则为“其他”
+        /// </summary>
+        private Sz_accesslog_EX CreateLogEX(Sz_accesslog o)
+        {
+            var host = _httpContextAccessor.HttpContext.Request.Host.Value;
+            var arr = CreateURLList();
+            var e = new Sz_accesslog_EX(o);
+            foreach (var m in arr)
+            {
+                var s = "/" + m.Code;
+
+                if (o.URL.StartsWith(host) && o.URL.EndsWith(s, StringComparison.OrdinalIgnoreCase))
+                {
+                    e.PAGENAME = m.Name;
+                }
+            }
+            if (string.IsNullOrEmpty(e.PAGENAME))
+            {
+                e.PAGENAME = "其他";
+            }
+            return e;
         }
 
         public List<Key> CreateURLList()
@@ -1185,7 +1193,7 @@ namespace Business.Setting
 
                 result.Success = true;
                 result.Data = new List<Sz_accesslog_EX>();
-                result.Data.Add(new Sz_accesslog_EX(obj));
+                result.Data.Add(CreateLogEX(obj));
             }
             catch (Exception ex)
             {
