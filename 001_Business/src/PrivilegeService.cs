@@ -443,7 +443,7 @@ namespace Business.Privilege
                 pqy.PageSize = _PageSize;
                 rs.Data = _fDbContext.Org_role.FetchPageList(sv, pqy);
                 rs.Success = true;
-                rs.Total = _fDbContext.Org_role.FetchCount(pqy);
+                rs.Total = _fDbContext.Org_role.FetchCount(sv, pqy);
                 rs.PageSize = _PageSize;
             }
             catch (Exception ex)
@@ -475,7 +475,7 @@ namespace Business.Privilege
                 {
                     sv.ID = (int)ID.ToInt();
                     sv = _fDbContext.Org_role.Fetch(new Org_role() { ID = sv.ID });
-                    if (sv == null)
+                    if (sv == null || sv.USERID != _currentUserService.GetCurrentUserID())
                     {
                         rs.Success = false;
                         rs.ErrorString = "无此ID!";
@@ -753,7 +753,7 @@ namespace Business.Privilege
                             Rs.ErrorString = "appid、threenavid为空";
                             return Rs;
                         }
-                        Org_resource T_r = ors.FirstOrDefault(p => p.REPORTID.ToInt().ToString() == rptid && p.RESOURCETYPE == (int)RESOURCETYPE.CATEGORYTOTHREE);
+                        Org_resource T_r = ors.FirstOrDefault(p => p.REPORTID.ToInt().ToString() == frptid && p.RESOURCETYPE == (int)RESOURCETYPE.CATEGORYTOTHREE);
                         if (T_r == null)
                         {
                             Rs.Success = false;

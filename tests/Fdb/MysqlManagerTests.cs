@@ -70,6 +70,35 @@ public class MysqlManagerTests
         Assert.Equal(2, items.FetchCount(new FdbItem { CODE = tag, NAME = "%alph%" }));
         Assert.Equal("beta", items.Fetch(new FdbItem { CODE = tag, NAME = "%eta%" }).NAME);
         Assert.Null(items.Fetch(new FdbItem { CODE = tag, NAME = "gamma" }));
+        Assert.Null(items.Fetch(new FdbItem { ID = 3_000_000_000L, CODE = tag })); // a key beyond int
+    }
+
+    [Fact]
+    public void LongValuesAndBooleanColumns()
+    {
+        DBHandler<FdbItem> handler = DBHandlerFactory.GetHandler<FdbItem>(Db.ConnectionString, DatabaseType.Mysql);
+        Assert.Equal(3_000_000_000L, handler.CreateContentValues(new FdbItem { ID = 3_000_000_000L })["ID"]);
+
+        var table = new DataTable();
+        table.Columns.Add("ID", typeof(long));
+        table.Columns.Add("NAME");
+        table.Columns.Add("CODE");
+        table.Columns.Add("SORT", typeof(bool));
+        table.Columns.Add("ADDTIME", typeof(DateTime));
+        table.Rows.Add(1L, "a", tag, true, DBNull.Value);
+        Assert.Equal(1, handler.Fetch(table.Rows[0]).SORT);
+    }
+
+    [Fact]
+    public void TransactionHandlerWorksInsideTheCallersTransaction()
+    {
+        using var conn = new MySql.Data.MySqlClient.MySqlConnection(Db.ConnectionString);
+        conn.Open();
+        using var tx = conn.BeginTransaction();
+        DBHandler<FdbItem> handler = DBHandlerFactory.GetHandler<FdbItem>(Db.ConnectionString, DatabaseType.Mysql, tx);
+        Assert.True(handler.Insert(new FdbItem { NAME = "rolled back", CODE = tag }).Success);
+        tx.Rollback();
+        Assert.Null(items.Fetch(new FdbItem { CODE = tag }));
     }
 
     [Fact]

@@ -42,6 +42,7 @@ public class OtherManagerSqlTests
         Assert.IsType<global::Fdb.Mysql.Manager<FdbItem>>(DBHandlerFactory.GetHandler<FdbItem>("x", DatabaseType.Mysql));
         Assert.IsType<global::Fdb.SqlServer.Manager<FdbItem>>(DBHandlerFactory.GetHandler2<FdbItem>("x", DatabaseType.SqlServer));
         Assert.IsType<global::Fdb.Oracle.Manager<FdbItem>>(DBHandlerFactory.GetHandler<FdbItem>("x", DatabaseType.Oracle));
+        Assert.IsType<global::Fdb.Oracle.Manager<FdbItem>>(DBHandlerFactory.GetHandler<FdbItem>("x", DatabaseType.Oracle, null));
     }
 
     [Fact]

@@ -50,6 +50,10 @@ public class SqliteManagerTests : IDisposable
 
         Assert.True(items.Delete(3).Success);
         Assert.Null(items.Fetch(3));
+
+        var context = new BaseDbContext(items.ConnectionString) { _DatabaseType = DatabaseType.SQLite };
+        Assert.Equal(4, context.FetchDbLogic<FdbItem>().FetchCount(new FdbItem()));
+        Assert.Equal(4L, context.FetchBaseDbLogic().FetchDataObject("select count(*) from FdbItem"));
     }
 
     [Fact]

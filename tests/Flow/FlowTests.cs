@@ -77,6 +77,7 @@ public class FlowTests
         Assert.Equal(node, flows.FetchFlowNodeList(new FetchFlowNodeListDto { PID = flow.ToString() }).Data.Single().ID);
 
         Assert.Equal("未找到！", Act(app.NewUser(), f => f.DelFlowNode(new DelFlowNodeDto { ID = node.ToString() })).ErrorString);
+        Assert.Equal("无此ID!", Act(app.NewUser(), f => f.AddFlow(new AddFlowDto { ID = flow.ToString(), NAME = "他的", CODE = "his" + user.ID })).ErrorString);
         Assert.True(flows.DelFlowNode(new DelFlowNodeDto { ID = node.ToString() }).Success);
         Assert.True(flows.DelFlow(new DelFlowDto { ID = flow.ToString() }).Success);
         Assert.Equal("未找到！", flows.FetchFlow(new FetchFlowDto { ID = flow.ToString() }).ErrorString);
@@ -92,6 +93,7 @@ public class FlowTests
         Assert.Equal((1, 1, "未提交"), State(view, record));
         Assert.True(Act(worker, f => f.Submit(new FlowSubmitDto { RPTID = key.RPTID, ID = key.ID })).Success);
         Assert.Equal((2, 2, "已提交"), State(view, record));
+        Assert.Equal("无权！", Act(second, f => f.Handle(Handle("1"))).ErrorString); // the first node's turn
         Assert.True(Act(first, f => f.Handle(Handle("1"))).Success);
         Assert.Equal((3, 3, "一审通过"), State(view, record));
         Assert.True(Act(second, f => f.Handle(Handle("0"))).Success);

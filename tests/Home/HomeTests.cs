@@ -1,7 +1,10 @@
 using System.Net;
 using Business;
 using Business.Home;
+using System.Net.Http.Json;
 using Microsoft.AspNetCore.Authentication;
+using Microsoft.AspNetCore.Authentication.Cookies;
+using Microsoft.Extensions.Options;
 using Microsoft.Extensions.DependencyInjection;
 using Model;
 using Xunit;
@@ -25,8 +28,12 @@ public class HomeTests
         Assert.True(App.Post(client, "/Home/Register", form with { PWD2 = App.Password }).GetProperty("Success").GetBoolean());
 
         Assert.Equal(HttpStatusCode.Redirect, client.GetAsync("/Home/Portal").Result.StatusCode);
-        Assert.True(App.Post(client, "/Home/Login", new { YHM = name, PWD = App.Password }).GetProperty("Success").GetBoolean());
+        HttpResponseMessage login = client.PostAsJsonAsync("/Home/Login", new { YHM = name, PWD = App.Password }).Result;
+        Assert.Contains("\"Success\":true", login.Content.ReadAsStringAsync().Result);
         Assert.Equal(HttpStatusCode.OK, client.GetAsync("/Home/Portal").Result.StatusCode);
+        string cookie = login.Headers.GetValues("Set-Cookie").Single().Split(';')[0].Split('=', 2)[1];
+        var format = app.Services.GetRequiredService<IOptionsMonitor<CookieAuthenticationOptions>>().Get(CookieAuthenticationDefaults.AuthenticationScheme).TicketDataFormat;
+        Assert.DoesNotContain(format.Unprotect(cookie).Principal.Claims, c => c.Value == App.Password); // no password in the cookie
 
         Assert.Equal(HttpStatusCode.Redirect, client.GetAsync("/Home/Logout").Result.StatusCode);
         HttpResponseMessage after = client.GetAsync("/Home/Portal").Result;

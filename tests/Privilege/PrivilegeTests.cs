@@ -70,10 +70,12 @@ public class PrivilegeTests
 
         Id(privileges.AddRole(new AddRoleDto { ID = role.ToString(), NAME = "角色" + admin.LOGINNAME, RES = "0," + appId + ",0" }));
         Assert.Equal("0," + appId + ",0", privileges.FetchRole(new FetchRoleDto { ID = role.ToString() }).Data[0].Res);
-        Assert.Equal(role, privileges.FetchRoleList(new FetchRoleListDto { KEYWORD = admin.LOGINNAME }).Data.Single().ID);
+        Result<Org_role> listed = privileges.FetchRoleList(new FetchRoleListDto { KEYWORD = admin.LOGINNAME });
+        Assert.Equal((role, 1), (listed.Data.Single().ID, listed.Total));
 
         using (Session other = app.As(app.NewUser()))
         {
+            Assert.Equal("无此ID!", other.Get<IPrivilegeService>().AddRole(new AddRoleDto { ID = role.ToString(), NAME = "他的" }).ErrorString);
             Assert.Equal("未找到！", other.Get<IPrivilegeService>().DelRole(new DelRoleDto { ID = role.ToString() }).ErrorString);
         }
         Assert.True(privileges.DelRole(new DelRoleDto { ID = role.ToString() }).Success);

@@ -30,6 +30,10 @@ public class ReportTests
         Assert.Equal(d.TableCode + "_3", fetched.CODE);
         Assert.Equal(new[] { 100, 200 }, app.Data.Rpt_reportstructure.FetchList(new Rpt_reportstructure { REPORTID = stat }).Select(x => x.TYPE.Value).OrderBy(t => t));
 
+        using (Session other = app.As(app.NewUser()))
+        {
+            Assert.Equal("无此ID!", other.Get<IReportService>().AddReport(new AddReportDto { ID = stat.ToString(), NAME = "他的", BBLX = "4" }).ErrorString);
+        }
         Id(reports.AddReport(new AddReportDto { ID = stat.ToString(), NAME = "请假统计", BBLX = "4", BG = d.TableId.ToString() }));
         List<Rpt_report_EX> listed = reports.FetchReportList(new FetchReportListDto { KEYWORD = "请假统计" }).Data;
         Assert.Equal(("统计页面", "请假"), (listed.Single().TYPE_TEXT, listed[0].TABLE_NAME));
@@ -104,11 +108,12 @@ public class ReportTests
         IReportService reports = s.Get<IReportService>();
         var d = new LeaveDesign(app, s);
         string name = "pro_" + user.ID;
-        object Element(string body) => new { RPTID = d.FormId.ToString(), TYPE = "form_extendpro", PKZGCMC = name, PKZGCRC = "", PKZGCCC = "", PKZGCT = body, PKZTRIGGER = "1" };
+        object Element(string body, int id = 0) => new { ID = id == 0 ? "" : id.ToString(), RPTID = d.FormId.ToString(), TYPE = "form_extendpro", PKZGCMC = name, PKZGCRC = "", PKZGCCC = "", PKZGCT = body, PKZTRIGGER = "1" };
 
         Assert.Equal("扩展过程体中不能包含delete关键字！", reports.AddReportElem(Json(Element("delete from x;"))).ErrorString);
         Assert.Equal("扩展过程体中表【tbl_none】不存在！", reports.AddReportElem(Json(Element("update tbl_none set a=1;"))).ErrorString);
-        Id(reports.AddReportElem(Json(Element("update " + d.TableCode + " set NOTE='x' where 1=0; set result='';"))));
+        int pro = Id(reports.AddReportElem(Json(Element("update " + d.TableCode + " set NOTE='x' where 1=0; set result='';"))));
+        Assert.Equal("扩展过程体中不能包含delete关键字！", reports.AddReportElem(Json(Element("delete from x;", pro))).ErrorString); // the procedure stays
 
         Assert.Equal(1, Convert.ToInt32(app.Data.FetchBaseDbLogic().FetchDataObject(
             "select count(*) from information_schema.routines where routine_schema=database() and routine_name='" + name + "' and routine_definition like '%pro_label:begin%'")));

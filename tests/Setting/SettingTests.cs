@@ -51,6 +51,8 @@ public class SettingTests
         using (Session other = app.As(app.NewUser()))
         {
             Assert.Equal("未找到！", other.Get<ISettingService>().DelDictype(new DelDictypeDto { ID = type.ToString() }).ErrorString);
+            Assert.Equal("无此ID!", other.Get<ISettingService>().AddDictype(new AddDictypeDto { ID = type.ToString(), NAME = "他的", CODE = "his" }).ErrorString);
+            Assert.Equal("无此ID!", other.Get<ISettingService>().AddDic(new AddDicDto { ID = leave.ToString(), NAME = "他的", CODE = "9" }).ErrorString);
         }
         Assert.True(settings.DelDictype(new DelDictypeDto { ID = type.ToString() }).Success);
     }
@@ -92,6 +94,7 @@ public class SettingTests
         using (Session other = app.As(app.NewUser()))
         {
             Assert.Equal("未找到！", other.Get<ISettingService>().DelSyncApp(new DelSyncAppDto { ID = id.ToString() }).ErrorString);
+            Assert.Equal("无此ID!", other.Get<ISettingService>().AddSyncApp(new AddSyncAppDto { ID = id.ToString(), TBFMC = "他的", YYMC = "他的", YYID = "his" + user.ID }).ErrorString);
         }
         Assert.True(settings.DelSyncApp(new DelSyncAppDto { ID = id.ToString() }).Success);
         Assert.Equal("未找到！", settings.FetchSyncApp(new FetchSyncAppDto { ID = id.ToString() }).ErrorString);

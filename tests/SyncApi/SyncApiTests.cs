@@ -66,16 +66,30 @@ public class SyncApiTests
         Assert.Equal(Common.Md5(departs.GetProperty("Data").GetString()), departs.GetProperty("Sign").GetString());
         Assert.Contains(Data(departs).EnumerateArray(), x => x.GetProperty("DeptGUID").GetString() == dept && x.GetProperty("Ver").GetInt32() == 2);
 
+        // a department under another: its status alone, then its parent, changes
+        Dispatch(appId, "addorupdatedepart", new { DeptGUID = dept + "p", PDeptGUID = "", DeptName = "总部", DeptCode = "HQ", Status = 1 });
+        var child = new { DeptGUID = dept + "c", PDeptGUID = dept + "p", DeptName = "出纳", DeptCode = "CASH", Status = 1 };
+        Assert.Equal("成功", Dispatch(appId, "addorupdatedepart", child).GetProperty("Message").GetString());
+        Assert.Equal("未变化", Dispatch(appId, "addorupdatedepart", child).GetProperty("Message").GetString());
+        Assert.Equal("成功", Dispatch(appId, "addorupdatedepart", child with { Status = 0 }).GetProperty("Message").GetString());
+        Assert.Equal("成功", Dispatch(appId, "addorupdatedepart", child with { Status = 0, PDeptGUID = dept }).GetProperty("Message").GetString());
+        Org_depart moved = app.Data.Org_depart.Fetch(new Org_depart { GUID = dept + "c" });
+        Assert.Equal((0, (int)saved.ID), (moved.STATUS.Value, moved.PID.Value));
+
         var user = new { GUID = person, DeptGUID = dept, Code = person, Name = "张三", Email = "z@example.com", Phone = "139", Status = 1 };
         Assert.Equal("成功", Dispatch(appId, "addorupdateuser", user).GetProperty("Message").GetString());
         Assert.Equal("未变化", Dispatch(appId, "addorupdateuser", user).GetProperty("Message").GetString());
         Dispatch(appId, "addorupdateuser", user with { Name = "张三丰" });
         Org_user synced = app.Data.Org_user.Fetch(new Org_user { GUID = person });
         Assert.Equal(("张三丰", 2, (int)saved.ID), (synced.CNNAME, synced.VER.Value, synced.DEPARTID.Value));
+        Assert.Equal("成功", Dispatch(appId, "addorupdateuser", user with { Name = "张三丰", Code = person + "z" }).GetProperty("Message").GetString());
+        Assert.Equal("成功", Dispatch(appId, "addorupdateuser", user with { Name = "张三丰", Code = person + "z", DeptGUID = dept + "c" }).GetProperty("Message").GetString());
+        synced = app.Data.Org_user.Fetch(new Org_user { GUID = person });
+        Assert.Equal((person + "z", (int)moved.ID), (synced.LOGINNAME, synced.DEPARTID.Value));
 
         Func<int, IEnumerable<JsonElement>> since = ver => Data(Dispatch(appId, "getuser", new { Ver = ver })).EnumerateArray().Where(x => x.GetProperty("UserGUID").GetString() == person);
         Assert.Equal("张三丰", since(1).Single().GetProperty("Name").GetString());
-        Assert.Empty(since(2));
+        Assert.Empty(since(4));
     }
 
     [Fact]

@@ -1,3 +1,4 @@
+using System.Net.Http.Json;
 using Business.Report;
 using Business.Table;
 using Fdb.Model;
@@ -32,6 +33,11 @@ public class TableTests
         Assert.True(app.Data.FetchBaseDbLogic().IsTableExist(table.CODE));
         Assert.Equal(new[] { 1, 2 }, app.Data.Rpt_report.FetchList(new Rpt_report { TABLEID = id }).Select(r => r.TYPE.Value).OrderBy(t => t));
 
+        using (Session other = app.As(app.NewUser()))
+        {
+            Assert.Equal("无此ID!", other.Get<ITableService>().AddTable(new AddTableDto { ID = id.ToString(), NAME = "他的" }).ErrorString);
+        }
+        Assert.Equal(System.Net.HttpStatusCode.Redirect, app.CreateClient(new() { AllowAutoRedirect = false }).PostAsJsonAsync("/Table/AddTable", new { NAME = "匿名" }).Result.StatusCode);
         Id(tables.AddTable(new AddTableDto { ID = id.ToString(), NAME = "请假单", APPID = appId.ToString() }));
         Assert.Equal("请假单", tables.FetchTable(new FetchTableDto { ID = id.ToString() }).Data[0].NAME);
         Assert.Equal(id, tables.FetchTableList(new FetchTableListDto { APPID = appId.ToString() }).Data.Single().ID);
@@ -60,6 +66,10 @@ public class TableTests
         int date = Id(tables.AddField(Field("开始", "4")));
         Assert.Equal(("varchar(20)", "decimal(6,1)", "datetime"), (ColumnType(code, "field_0"), ColumnType(code, "field_1"), ColumnType(code, "field_2")));
 
+        using (Session other = app.As(app.NewUser()))
+        {
+            Assert.Equal("数据表不存在!", other.Get<ITableService>().AddField(new AddFieldDto { ID = text.ToString(), NAME = "他的", TYPE = "3", LEN = "5" }).ErrorString);
+        }
         Id(tables.AddField(new AddFieldDto { ID = text.ToString(), NAME = "请假事由", TYPE = "3", LEN = "200" }));
         Assert.Equal("varchar(200)", ColumnType(code, "field_0"));
         Assert.Equal("请假事由", tables.FetchField(new FetchFieldDto { ID = text.ToString() }).Data[0].NAME);
@@ -98,5 +108,8 @@ public class TableTests
         Assert.Equal(new[] { middle, top }, tables.GET_RelationTable_List(bottom));
         Assert.Empty(tables.GET_RelationTable_List(top));
         Assert.Equal(top, App.Post(app.Client(user), "/Table/GET_RelationTable_List", middle)[0].GetInt32());
+
+        Id(tables.AddField(new AddFieldDto { PID = top.ToString(), NAME = "工时", TYPE = "1", WJ = bottom.ToString() })); // a loop
+        Assert.Equal(new[] { bottom, middle, top }, tables.GET_RelationTable_List(top));
     }
 }

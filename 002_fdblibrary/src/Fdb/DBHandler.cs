@@ -70,7 +70,7 @@ namespace Fdb
         /// </summary>
         private static bool IsEmptyValue(string typeName, object value)
         {
-            if (typeName.IndexOf("int") > -1 && Convert.ToInt32(value) == int.MinValue)
+            if (typeName.IndexOf("int") > -1 && Convert.ToDecimal(value) == int.MinValue)
             {
                 return true;
             }
@@ -133,7 +133,7 @@ namespace Fdb
                 }
                 string valueType = value.GetType().ToString();
                 bool isString = valueType.IndexOf("System.String") > -1;
-                if (IsPrimaryKey(property.Name) && !isString && Convert.ToInt32(value.ToString()) == 0)
+                if (IsPrimaryKey(property.Name) && !isString && Common.ConvertToLongWithOutNull(value) == 0)
                 {
                     continue;
                 }
@@ -200,7 +200,7 @@ namespace Fdb
                 }
                 string valueType = value.GetType().ToString();
                 bool isString = valueType.IndexOf("System.String") > -1;
-                if (IsPrimaryKey(property.Name) && !isString && Convert.ToInt32(value.ToString()) == 0)
+                if (IsPrimaryKey(property.Name) && !isString && Common.ConvertToLongWithOutNull(value) == 0)
                 {
                     continue;
                 }
@@ -482,9 +482,9 @@ namespace Fdb
                 {
                     property.SetValue(entity, Convert.ToInt64(value.ToString()), null);
                 }
-                else if (value.GetType().ToString().Equals("system.boolean"))
+                else if (value.GetType().ToString().ToLower().Equals("system.boolean"))
                 {
-                    value = value.ToString().Equals("true") ? 1 : 0;
+                    value = value.ToString().ToLower().Equals("true") ? 1 : 0;
                     property.SetValue(entity, value, null);
                 }
                 else if (value.GetType().ToString().ToLower().Equals("system.byte[]"))

@@ -41,6 +41,7 @@ namespace Fdb
         /// <returns></returns>
         public Logic<object> FetchBaseDbLogic()
         {
+            Object.DatabaseType = _DatabaseType;
             return Object;
         }
 
@@ -53,7 +54,7 @@ namespace Fdb
         {
             Logic<T> Logic = new Logic<T>();
             Logic.ConnectionString = Object.ConnectionString;
-            Logic.DatabaseType = Object.DatabaseType;
+            Logic.DatabaseType = _DatabaseType;
             return Logic;
         }
     }

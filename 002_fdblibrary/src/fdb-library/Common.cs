@@ -238,7 +238,7 @@ namespace Fdb
                     str = "string";
                     break;
                 case "bigint":
-                    str = "int";
+                    str = "long";
                     break;
                 case "binary":
                     str = "System.Byte[]";
@@ -289,7 +289,7 @@ namespace Fdb
                     str = "System.Decimal";
                     break;
                 case "timestamp":
-                    str = "DateTime";
+                    str = "System.Byte[]";
                     break;
                 case "tinyint":
                     str = "System.Byte";
@@ -303,7 +303,7 @@ namespace Fdb
                 case "varchar":
                     str = "string";
                     break;
-                case "Variant":
+                case "sql_variant":
                     str = "Object";
                     break;
                 default:
@@ -401,7 +401,7 @@ namespace Fdb
                     str = "string";
                     break;
                 case "raw":
-                    str = "string";
+                    str = "System.Byte[]";
                     break;
                 case "long":
                     str = "string";

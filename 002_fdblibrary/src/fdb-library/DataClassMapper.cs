@@ -57,7 +57,7 @@ namespace Fdb
             int index=0;
             foreach (TableClass item in list)
             {                
-                if (string.IsNullOrEmpty(this.ContextTbls) || ("," + this.ContextTbls + ",").IndexOf("," + item.TableName + ",") > -1)
+                if (string.IsNullOrEmpty(this.ContextTbls) || ("," + this.ContextTbls.ToLower() + ",").IndexOf("," + item.TableName.ToLower() + ",") > -1)
                 {
                     TableList.Add(item);
                 }

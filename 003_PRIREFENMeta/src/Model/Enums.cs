@@ -44,6 +44,7 @@ public enum E_Rpt_ElementName
     CBTMC,
     CJSFS,
     CJSEXP,
+    CSORT,
     LBTMC,
     LLYSJB,
     LFZZD,

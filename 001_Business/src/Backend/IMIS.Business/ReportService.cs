@@ -48,6 +48,9 @@ namespace Business.Report
                         //通过TABLEID查RPT返回RPTID
                         Rpt_report rptEntity = _fDbContext.Rpt_report.Fetch(new Rpt_report { TABLEID = paramTABLEID.ToInt(), TYPE = 2 });
                         if(rptEntity==null){ r.Success = false; r.ErrorString = "无 tblid无对应rptid！"; return r; }
+                        //设计者本人，或角色中有该列表资源的用户才可取
+                        if (rptEntity.USERID != _currentUserService.GetCurrentUserID() && _privilegeService.FetchAllResource().Count(p => p.REPORTID == rptEntity.ID) == 0)
+                        { r.Success = false; r.ErrorString = "无权！"; return r; }
                         paramRPTID = rptEntity.ID.ToInt().ToString();
                     }
                 }
@@ -150,7 +153,7 @@ namespace Business.Report
 
                 //---------where从json取值----params-POSTOBJ=String.Format("{}",CODE,VALUE)--
                 query.ParamList = new NHashtable();
-                int j = 0; string sNameKey = "-1", sOtherValKey = "-1";
+                int j = 0; string sNameKey = "-1", sOtherValKey = "-1", sKeywordWhere = "";
                 foreach (Tbl_field tmpTbl_field in listKBDZD)//KBDZD字段都要展示在列表中--select开始
                 {
                     var tmpCode = tmpTbl_field.CODE; tmpTbl_field.CODE = "t." + tmpTbl_field.CODE;
@@ -180,6 +183,10 @@ namespace Business.Report
                                     query.FieldIDS += tmpTbl_field.CODE;
                                 }
                             }
+                            else
+                            {
+                                query.FieldIDS += tmpTbl_field.CODE;
+                            }
                         }
                         else
                         {
@@ -200,10 +207,10 @@ namespace Business.Report
                                     {
                                         query.WhereClause += " and ";
                                     }
-                                    if (tmpTbl_field.TYPE == 1 && tmpTbl_field.FTABLEID > 0)
+                                    if (tmpTbl_field.TYPE == 1 && tmpTbl_field.FTABLEID > 0 && fTable != null && fField != null)
                                     {
-                                        query.WhereClause += tmpTbl_field.CODE+" in (select id from " + fTable.CODE+" where "+ fField.CODE +" like @"+fField.CODE+")";
-                                        query.ParamList.Add(fField.CODE, "%" + JsonVal + "%");
+                                        query.WhereClause += tmpTbl_field.CODE+" in (select id from " + fTable.CODE+" where "+ fField.CODE +" like @"+tmpCode+")";
+                                        query.ParamList.Add(tmpCode, "%" + JsonVal + "%");
                                     }
                                     else
                                     {
@@ -323,16 +330,20 @@ namespace Business.Report
                         {
                             if (tmpTbl_field.TYPE == 3)
                             {
-                                if (!string.IsNullOrEmpty(query.WhereClause))
+                                if (!string.IsNullOrEmpty(sKeywordWhere))
                                 {
-                                    query.WhereClause += " and ";
+                                    sKeywordWhere += " or ";
                                 }
-                                query.WhereClause += tmpTbl_field.CODE + " like @" + tmpCode;
+                                sKeywordWhere += tmpTbl_field.CODE + " like @" + tmpCode;
                                 query.ParamList.Add(tmpCode, "%" + paramKEYWORD + "%");
                             }
                         }
                         ++j;
                     }
+                }
+                if (!string.IsNullOrEmpty(sKeywordWhere))
+                {//关键字匹配任一文本字段即可
+                    query.WhereClause = (string.IsNullOrEmpty(query.WhereClause) ? "" : query.WhereClause + " and ") + "(" + sKeywordWhere + ")";
                 }
 
                 Tbl_field dispfield = listKBDZD.FirstOrDefault(p => p.ISDATANAME == 1);

@@ -182,7 +182,8 @@ namespace Business.Affix
             string wwwroot = _webHostEnvironment.WebRootPath;
             foreach (PieceFile f in files)
             {
-                if (!System.IO.File.Exists(Path.Combine(wwwroot, f.FileName.TrimStart('\\').Replace('\\', Path.DirectorySeparatorChar))))
+                string piece = Path.GetFullPath(Path.Combine(wwwroot, f.FileName.TrimStart('\\').Replace('\\', Path.DirectorySeparatorChar)));
+                if (!piece.StartsWith(Path.GetFullPath(Path.Combine(wwwroot, "Affix", "file")) + Path.DirectorySeparatorChar) || !System.IO.File.Exists(piece))
                 {
                     throw new Exception(String.Format("文件{0}不存在", f.FileName));
                 }
@@ -295,7 +296,14 @@ namespace Business.Affix
                 #endregion
                 string fsExtension = System.IO.Path.GetExtension(fileName);
                 //文件都用类似"xxx_xxx.ext"文件名保存
-                string fileSaveFullName = Path.Combine(wwwroot, System.IO.Path.GetFileNameWithoutExtension(fileName) + "_" + affixGuid + fsExtension);
+                string fileSaveFullName = Path.Combine(wwwroot, System.IO.Path.GetFileName(System.IO.Path.GetFileNameWithoutExtension(fileName) + "_" + affixGuid + fsExtension));
+                Ot_Affix saved = _fDbContext.Ot_Affix.Fetch(new Ot_Affix { CURNAME = System.IO.Path.GetFileName(fileSaveFullName) });
+                if (saved != null && saved.USERID != _currentUserService.GetCurrentUserID())
+                {
+                    r.Success = false;
+                    r.ErrorString = "参数不合法！";
+                    return r;
+                }
 
                 using (System.IO.FileStream fs = new FileStream(fileSaveFullName, intPieceIndex == 0 ? System.IO.FileMode.Create : System.IO.FileMode.Append))
                 {

@@ -61,11 +61,11 @@ namespace Business.App
                         nav.TYPE = res.RESOURCETYPE.ToInt();
                         if (nav.TYPE == 2)
                         {
-                            nav.ICON = string.IsNullOrEmpty(nav.ICON) ? "nav_zt" : "";
+                            nav.ICON = string.IsNullOrEmpty(nav.ICON) ? "nav_zt" : nav.ICON;
                         }
                         else if (nav.TYPE == 3)
                         {
-                            nav.ICON = string.IsNullOrEmpty(nav.ICON) ? "nav_cd0" : "";
+                            nav.ICON = string.IsNullOrEmpty(nav.ICON) ? "nav_cd0" : nav.ICON;
                         }
                     }
                     else

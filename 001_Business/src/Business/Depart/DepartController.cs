@@ -1,8 +1,10 @@
+using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Model;
 
 namespace Business.Depart
 {
+    [Authorize]
     public class DepartController : Controller
     {
         private readonly FDbcontext _fDbContext;

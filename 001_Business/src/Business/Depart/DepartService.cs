@@ -116,8 +116,8 @@ namespace Business.Depart
                 pagedQuery.PageSize = !string.IsNullOrEmpty(showInBox) ? 5 : _PageSize;
                 result.Data = _fDbContext.Org_depart.FetchPageList(org_depart, pagedQuery);
                 result.Success = true;
-                result.Total = _fDbContext.Org_depart.FetchCount(pagedQuery);
-                result.PageSize = _PageSize;
+                result.Total = _fDbContext.Org_depart.FetchCount(org_depart, pagedQuery);
+                result.PageSize = pagedQuery.PageSize;
                 result.Reserve = "org_list";
             }
             catch (Exception ex)
@@ -591,7 +591,7 @@ namespace Business.Depart
                 pagedQuery.PageSize = _PageSize;
                 result.Data = _fDbContext.Org_user.FetchPageList(org_user, pagedQuery);
                 result.Success = true;
-                result.Total = _fDbContext.Org_user.FetchCount(pagedQuery);
+                result.Total = _fDbContext.Org_user.FetchCount(org_user, pagedQuery);
                 result.PageSize = _PageSize;
 
                 return result;

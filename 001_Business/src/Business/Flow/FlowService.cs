@@ -73,7 +73,7 @@ namespace Business.Flow
               
                 result.Data = _fDbContext.Fw_flow.FetchPageList(queryObj, query);
                 result.Success = true;
-                result.Total = _fDbContext.Fw_flow.FetchCount(query);
+                result.Total = _fDbContext.Fw_flow.FetchCount(queryObj, query);
                 result.PageSize = _PageSize;
             }
             catch (Exception e)
@@ -185,7 +185,7 @@ namespace Business.Flow
                 {
                     fw_flow_obj.ID = id.ToInt();
                     fw_flow_obj = _fDbContext.Fw_flow.Fetch(new Fw_flow() { ID = fw_flow_obj.ID });
-                    if (fw_flow_obj == null)
+                    if (fw_flow_obj == null || fw_flow_obj.USERID != _currentUserService.GetCurrentUserID())
                     {
                         result.Success = false;
                         result.ErrorString = "无此ID!";
@@ -427,7 +427,7 @@ namespace Business.Flow
 
                 result.Data = _fDbContext.Fw_flownode.FetchPageList(fw_flownode_obj, query);
                 result.Success = true;
-                result.Total = _fDbContext.Fw_flownode.FetchCount(query);
+                result.Total = _fDbContext.Fw_flownode.FetchCount(fw_flownode_obj, query);
                 result.PageSize = _PageSize;
             }
             catch (Exception e)
@@ -880,6 +880,13 @@ namespace Business.Flow
 
                 if(auditAll != "true")
                 {
+                    //单条审批也只处理等待当前用户角色审批的数据
+                    if (_fDbContext.FetchBaseDbLogic().FetchDataObject("select IS_WAIT_FOR_AUDIT('" + _currentUserService.GetCurrentUserRoleIDS() + "',flowid,currflownodesn,nextsn,bizstatus) from v_" + fw_flow_obj.CODE + " where BIZID=" + IintBizID).ToInt() != 1)
+                    {
+                        result.Success = false;
+                        result.ErrorString = "无权！";
+                        return result;
+                    }
                     execResult = Process(fw_flowhistory_obj);
                 }
                 else

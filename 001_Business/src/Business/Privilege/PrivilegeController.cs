@@ -2,6 +2,7 @@ using Business.Setting;
 using IPlugin;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Http.Features;
+using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Model;
 using MySql.Data.MySqlClient;
@@ -10,6 +11,7 @@ using System.Text.Json;
 
 namespace Business.Privilege;
 
+[Authorize]
 public class PrivilegeController : Controller
 {
 

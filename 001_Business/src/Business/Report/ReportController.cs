@@ -1,8 +1,10 @@
+using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Model;
 
 namespace Business.Report
 {
+    [Authorize]
     public class ReportController : Controller
     {
         private readonly FDbcontext _fDbContext;

@@ -273,7 +273,7 @@ namespace Business.Report
                                                         if (tbl_field_List.Count > 0)
                                                         {
                                                             object a1 = _fDbContext.FetchBaseDbLogic().FetchDataObject("select " + tbl_field_List[0].CODE + " from " + tbl_table_fid.CODE + " where id=" + Convert.ToInt32(t.FIELDVALUE));
-                                                            t.FIELDVALUE = a1.ToString() + "#" + t.FIELDVALUE;
+                                                            t.FIELDVALUE = Convert.ToString(a1) + "#" + t.FIELDVALUE;
                                                         }
                                                     }
                                                 }

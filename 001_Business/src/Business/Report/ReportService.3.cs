@@ -100,12 +100,12 @@ namespace Business.Report
             {
                 fh_title.GROUP_VALS = l.ELEMENTVALUE;
             }
-            if (string.IsNullOrEmpty(fh_title.GROUP_VALS) && fh_title.GROUP_FIELDID > 0)
+            if (fh_title.GROUP_FIELDID > 0)
             {
                 fh_hztj_field = _fDbContext.Tbl_field.Fetch(fh_title.GROUP_FIELDID);
                 if (fh_hztj_field != null)
                 {
-                    if (fh_hztj_field.DICTYPEID > 0)
+                    if (string.IsNullOrEmpty(fh_title.GROUP_VALS) && fh_hztj_field.DICTYPEID > 0)
                     {
                         var dicList = _fDbContext.Sz_dic.FetchList("select * from Sz_dic where typeid=" + fh_hztj_field.DICTYPEID.ToString() + " order by code asc");
                         fh_title.GROUP_VALS = string.Empty;
@@ -250,6 +250,7 @@ namespace Business.Report
             }
             #endregion
             #region 计算列序号
+            l = elementlist.FirstOrDefault(p => p.ELEMENTNAME == E_Rpt_ElementName.CSORT.ToString());
             if (l != null && !string.IsNullOrEmpty(l.ELEMENTVALUE))
             {
                 calcu_title.SORT = l.ELEMENTVALUE.ToInt();

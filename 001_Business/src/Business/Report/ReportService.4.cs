@@ -45,13 +45,13 @@ namespace Business.Report
                     {
                         if (refer_field.DICTYPEID > 0)
                         {
-                            foreach (Sz_dic dic in _fDbContext.Sz_dic.FetchList("select * from Sz_dic where typeid=" + refer_field.DICTYPEID + (string.IsNullOrEmpty(jh_title.GROUP_VALS) ? "" : " and code in (" + jh_title.GROUP_VALS + ")") + " order by code asc"))
+                            foreach (Sz_dic dic in _fDbContext.Sz_dic.FetchList("select * from Sz_dic where typeid=" + refer_field.DICTYPEID + (string.IsNullOrEmpty(jh_title.GROUP_VALS) ? "" : " and code in ('" + string.Join("','", jh_title.GROUP_VALS.Split(',').Select(v => v.Replace("'", "''"))) + "')") + " order by code asc"))
                             {
                                 if (!string.IsNullOrEmpty(key.Reserve2))
                                 {
                                     key.Reserve2 += " OR ";
                                 }
-                                key.Reserve2 += refer_field.CODE + "='" + dic.CODE + "'";
+                                key.Reserve2 += refer_field.CODE + "='" + dic.CODE.Replace("'", "''") + "'";
                             }
                         }
                     }
@@ -106,7 +106,7 @@ namespace Business.Report
                                     temp_key.PCode = key.Code;
                                     temp_key.Type = level.ToString();
                                     temp_key.Reserve1 = child_structure.ID.ToInt();
-                                    temp_key.Reserve2 = refer_field.CODE + "='" + dic.CODE + "'";
+                                    temp_key.Reserve2 = refer_field.CODE + "='" + dic.CODE.Replace("'", "''") + "'";
                                     temp_keyList.Add(temp_key);
                                 }
                             }

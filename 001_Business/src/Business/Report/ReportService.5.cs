@@ -70,7 +70,7 @@ namespace Business.Report
                                 if (!string.IsNullOrEmpty(groupftext4)) { groupftext4 += ","; }
                                 if (field.TYPE == 4)
                                 {
-                                    if (fhtitle2.GROUP_TYPE == 1)
+                                    if (cross_report.Fh_Title_List.Exists(p => p.GROUP_FIELDID == field.ID && p.GROUP_TYPE == 1))
                                     {
                                         groupftext = groupftext + "month(s." + field.CODE + ")";
                                         groupftext2 = groupftext2 + "month_" + field.CODE;
@@ -88,10 +88,12 @@ namespace Business.Report
                                 else
                                 {
                                     groupftext = groupftext + "s." + field.CODE;
+                                    groupftext2 = groupftext2 + field.CODE;
                                     groupftext3 = groupftext3 + "o." + field.CODE;
+                                    groupftext4 = groupftext4 + "o." + field.CODE;
                                 }
                             }
-                            sqltext += (fhtitle2.GROUP_TYPE > 0 ? groupftext2 : groupftext);
+                            sqltext += (dt.Y_GROUP_FIELDS.Exists(p => p.TYPE == 4) ? groupftext2 : groupftext);
                             if (x_title.TYPE == 10)
                             {
                                 if (jhtitle.GROUP_FIELDID > 0 && !string.IsNullOrEmpty(jhtitle.GROUP_VALS))
@@ -101,7 +103,7 @@ namespace Business.Report
                                     foreach (var val in jhtitle.GROUP_VALS.Split(','))
                                     {
                                         if (!string.IsNullOrEmpty(whereclause)) { whereclause += " or "; }
-                                        whereclause += "s." + OrgKeyfield.CODE + "=" + val;
+                                        whereclause += "s." + OrgKeyfield.CODE + "='" + val.Replace("'", "''") + "'";
                                     }
                                     sqltext += whereclause;
                                     sqltext = sqltext + " then sc_val else 0 end) as f_" + jhtitle.ID.ToInt();
@@ -113,9 +115,10 @@ namespace Business.Report
                             }
                             else if (x_title.TYPE == 11)
                             {
-                                foreach (var vals in fhtitle.GROUP_VALS.Split(','))
+                                //按月分组的日期字段未配置分组值时，按12个月分组
+                                foreach (var vals in (string.IsNullOrEmpty(fhtitle.GROUP_VALS) ? string.Join(",", Enumerable.Range(1, 12)) : fhtitle.GROUP_VALS).Split(','))
                                 {
-                                    sqltext = sqltext + ",Sum(case when s." + OrgKeyfield.CODE + "=" + vals + " then sc_val else 0 end) as f_" + fhtitle.ID.ToInt() + "_" + vals.Replace("'", "");
+                                    sqltext = sqltext + ",Sum(case when " + (string.IsNullOrEmpty(fhtitle.GROUP_VALS) ? "month(s." + OrgKeyfield.CODE + ")" : "s." + OrgKeyfield.CODE) + "=" + vals + " then sc_val else 0 end) as f_" + fhtitle.ID.ToInt() + "_" + vals.Replace("'", "");
                                 }
                             }
                             sqltext += " from ";
@@ -135,7 +138,7 @@ namespace Business.Report
                                 sumcode = "o." + sumfield.CODE;
                             }
                             sqltext = sqltext + "select "
-                                + (fhtitle2.GROUP_TYPE > 0 ? groupftext4 : groupftext3)
+                                + (dt.Y_GROUP_FIELDS.Exists(p => p.TYPE == 4) ? groupftext4 : groupftext3)
                                 + (string.IsNullOrEmpty(orgkeycode) ? "" : ",o." + orgkeycode)
                                 + "," + sumfunc + "(" + sumcode + ") as sc_val ";
                             sqltext += "from ";
@@ -155,7 +158,7 @@ namespace Business.Report
                             sqltext += ") o ";
                             sqltext = sqltext + "group by " + groupftext3 + (string.IsNullOrEmpty(orgkeycode) ? "" : ",o." + orgkeycode);
                             sqltext += ") s ";
-                            sqltext = sqltext + "group by " + (fhtitle2.GROUP_TYPE > 0 ? groupftext2 : groupftext);
+                            sqltext = sqltext + "group by " + (dt.Y_GROUP_FIELDS.Exists(p => p.TYPE == 4) ? groupftext2 : groupftext);
                             dt.DS = _fDbContext.FetchBaseDbLogic().FetchDataTable(sqltext, cross_report.WhereHashtable);
                             Build_Region_DS(cross_report, dt);
                             regionds.Add(dt);
@@ -184,7 +187,7 @@ namespace Business.Report
                 var fh_title = cross_report.Fh_Title_List.FirstOrDefault(p => p.ID == region_ds.Y_ID);
                 if (field.TYPE == 4)
                 {
-                    if (fh_title.GROUP_TYPE == 1)
+                    if (cross_report.Fh_Title_List.Exists(p => p.GROUP_FIELDID == field.ID && p.GROUP_TYPE == 1))
                     {
                         removeField = "month_" + field.CODE;
                     }
@@ -228,7 +231,7 @@ namespace Business.Report
                     foreach (DataColumn _col in region_ds.DS.Columns)
                     {
                         if (region_ds.Y_GROUP_FIELDS.Count(p => p.CODE.Equals(_col.ColumnName)) == 0
-                            && !removeField.Equals(_col.ColumnName))
+                            && rptDs.Columns.Contains(_col.ColumnName))
                         {
                             if (detailrow[_col.ColumnName].GetType().ToString().Equals("System.Int32"))
                             {

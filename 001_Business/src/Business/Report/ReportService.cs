@@ -275,7 +275,7 @@ public partial class ReportService : IReportService
             {
                 report.ID = Convert.ToInt32(id);
                 report = _fDbContext.Rpt_report.Fetch(new Rpt_report() { ID = report.ID });
-                if (report == null)
+                if (report == null || report.USERID != _currentUserService.GetCurrentUserID())
                 {
                     result.Success = false;
                     result.ErrorString = "无此ID!";
@@ -293,7 +293,7 @@ public partial class ReportService : IReportService
 
                 var table =  _fDbContext.Tbl_table.Fetch(report.TABLEID.ToInt());
                 var count = _fDbContext.Rpt_report.FetchCount(new Rpt_report() { TABLEID = report.TABLEID });
-                if (table != null)
+                if (table != null && report.ID == 0)
                 {
                     report.CODE = table.CODE + "_" + (count + 1).ToString();
                 }

@@ -1,8 +1,10 @@
+using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Model;
 
 namespace Business.Table
 {
+    [Authorize]
     public class TableController : Controller
     {
         private readonly ITableService _tableService;

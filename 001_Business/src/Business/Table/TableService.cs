@@ -216,7 +216,7 @@ namespace Business.Table
                     {
                         td.ID = System.Convert.ToInt32(ID);
                         td = _fDbContext.Tbl_table.Fetch(new Tbl_table { ID = td.ID });
-                        if (td == null)
+                        if (td == null || td.USERID != _currentUserService.GetCurrentUserID())
                         {
                             response.Success = false;
                             response.ErrorString = "无此ID!";
@@ -569,7 +569,7 @@ namespace Business.Table
                     }
 
                     var rptt = this._fDbContext.Tbl_table.Fetch(UtilHelper.ConvertExt.ToInt(tf.TABLEID));
-                    if (rptt == null)
+                    if (rptt == null || rptt.USERID != _currentUserService.GetCurrentUserID())
                     {
                         response.Success = false;
                         response.ErrorString = "数据表不存在!";
@@ -860,16 +860,23 @@ namespace Business.Table
         }
 
 
-        public List<int> GET_RelationTable_List(int tblid)
+        public List<int> GET_RelationTable_List(int tblid, List<int> parents = null)
         {
             var li = new List<int>();
+            parents = parents ?? new List<int>();
+            parents.Add(tblid);
             var lis = _fDbContext.Tbl_field.FetchList("select * from tbl_field where tableid=" + tblid.ToString() + " and ftableid>0");
             foreach (var y in lis)
             {
                 li.Add(UtilHelper.ConvertExt.ToInt(y.FTABLEID));
-                var lisy = GET_RelationTable_List(UtilHelper.ConvertExt.ToInt(y.FTABLEID));
+                if (parents.Contains(UtilHelper.ConvertExt.ToInt(y.FTABLEID)))
+                {
+                    continue;//引用自身或上级表时不再展开
+                }
+                var lisy = GET_RelationTable_List(UtilHelper.ConvertExt.ToInt(y.FTABLEID), parents);
                 li.AddRange(lisy);
             }
+            parents.Remove(tblid);
             return li;
 
         }

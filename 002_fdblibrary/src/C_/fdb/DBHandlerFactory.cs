@@ -74,11 +74,13 @@ namespace Fdb
             switch (databaseType)
             {
                 case DatabaseType.Mysql:
-                    return new Mysql.Manager<T>(connectionString, DatabaseType.Mysql);
+                    return new Mysql.Manager<T>(connectionString, DatabaseType.Mysql, dbTransaction);
                 case DatabaseType.SQLite:
-                    return new Sqlite.Manager<T>(connectionString, DatabaseType.SQLite);
+                    return new Sqlite.Manager<T>(connectionString, DatabaseType.SQLite, dbTransaction);
                 case DatabaseType.SqlServer:
                     return new Fdb.SqlServer.Manager<T>(connectionString, DatabaseType.SqlServer, dbTransaction);
+                case DatabaseType.Oracle:
+                    return new Oracle.Manager<T>(connectionString, DatabaseType.Oracle, dbTransaction);
                 case DatabaseType.ODBC:
                     break;
                 case DatabaseType.OLEDB:

@@ -16,6 +16,11 @@ namespace Fdb.Oracle
         {
         }
 
+        public Manager(string connectionString, DatabaseType databaseType, DbTransaction dbTransaction)
+            : base(connectionString, databaseType, dbTransaction)
+        {
+        }
+
         protected override DbConnection CreateConnection(string connString)
         {
             return new OracleConnection(connString);

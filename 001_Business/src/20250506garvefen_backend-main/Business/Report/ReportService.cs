@@ -548,13 +548,6 @@ namespace Business.Report
                             String func_name = lrpt_reportelements[0].ELEMENTVALUE;
                             String func_content = lrpt_reportelements[3].ELEMENTVALUE;
                             String quoted_func_name = "`" + (func_name ?? "").Replace("`", "``") + "`";
-                            ExecuteResult el_Result = _fDbContext.FetchBaseDbLogic().ExecuteSQLWithResult("drop procedure if exists " + quoted_func_name);
-                            if (!el_Result.Success)
-                            {
-                                result.Success = false;
-                                result.ErrorString = "删除存储过程失败！";
-                                return result;
-                            }
                             if (string.IsNullOrEmpty(func_name))
                             {
                                 result.Success = false;
@@ -625,6 +618,13 @@ namespace Business.Report
                                 }
                             }
 
+                            ExecuteResult el_Result = _fDbContext.FetchBaseDbLogic().ExecuteSQLWithResult("drop procedure if exists " + quoted_func_name);
+                            if (!el_Result.Success)
+                            {
+                                result.Success = false;
+                                result.ErrorString = "删除存储过程失败！";
+                                return result;
+                            }
                             String createfuncsql = "";
                             createfuncsql += "create procedure " + quoted_func_name + "(in strin text,out result text)\n";
 

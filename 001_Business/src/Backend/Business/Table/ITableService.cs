@@ -74,7 +74,7 @@ namespace Business.Table
         /// <returns>删除影响行数</returns>
         Result DelField(DelFieldDto dto);
 
-        List<int> GET_RelationTable_List(int tblid);
+        List<int> GET_RelationTable_List(int tblid, List<int> parents = null);
 
         #endregion 数据表相关
     }

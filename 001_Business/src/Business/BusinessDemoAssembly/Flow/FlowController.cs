@@ -1,10 +1,12 @@
 using Business.UtilHelper;
 using Fdb;
 using Model;
+using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 
 namespace Business.Flow
 {
+    [Authorize]
     public class FlowController : Controller
     {
         private readonly IFlowService _flowService;

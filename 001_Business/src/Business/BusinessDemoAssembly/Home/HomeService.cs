@@ -76,7 +76,7 @@ namespace Business.Home
                 //存储用户id，用户名
                 claims.Add(new Claim("ID", result.Obj.ToString()));
                 claims.Add(new Claim("name", dto.YHM));
-                claims.Add(new Claim("password", dto.PWD));
+                claims.Add(new Claim("password", user.PASSWORD));
                 var claimsIdentity = new ClaimsIdentity(claims, CookieAuthenticationDefaults.AuthenticationScheme);
                 //登陆 添加进cookie
                 await _httpContextAccessor.HttpContext.SignInAsync(CookieAuthenticationDefaults.AuthenticationScheme,

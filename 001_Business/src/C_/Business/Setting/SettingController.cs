@@ -1,9 +1,11 @@
 using Business;
+using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Model;
 
 namespace Business.Setting
 {
+    [Authorize]
     public class SettingController:Controller
     { 
 

@@ -28,7 +28,7 @@ namespace Business.SyncApi
         public SyncResponseBase Dispatch(SyncRequestBase dto)
         {
             SyncResponseBase result = new SyncResponseBase();
-            if (dto == null)
+            if (dto == null || dto.Data == null)
             {
                 result.Status = -1;
                 result.Message = "请求格式不对";
@@ -98,8 +98,15 @@ namespace Business.SyncApi
                 result.Message = "空请求";
                 return result;
             }
-            SyncRequestBase dto = JsonSerializer.Deserialize<SyncRequestBase>(request);
-            if (dto == null)
+            SyncRequestBase dto = null;
+            try
+            {
+                dto = JsonSerializer.Deserialize<SyncRequestBase>(request);
+            }
+            catch (JsonException)
+            {
+            }
+            if (dto == null || dto.Data == null)
             {
                 result.Status = -1;
                 result.Message = "请求格式不对";
@@ -263,7 +270,11 @@ namespace Business.SyncApi
                     {
                         isChange = true;
                     }
-                    string org_depart_pid_GUID = (org_depart_pid == null) ? string.Empty: org_depart_pid.GUID;
+                    if (syncAddOrUpdateDepartRequest.Status != org_depart.STATUS)
+                    {
+                        isChange = true;
+                    }
+                    string org_depart_pid_GUID = org_depart.PGUID.ToStringEx();
                     if (!syncAddOrUpdateDepartRequest.PDeptGUID.ToStringEx().Equals(org_depart_pid_GUID))
                     {
                         isChange = true;
@@ -285,7 +296,7 @@ namespace Business.SyncApi
                     {
                         PID = 0,
                     });
-                    if (org_depart_pid_default != null)
+                    if (org_depart_pid_default != null && org_depart_pid_default.ID != org_depart.ID)
                     {
                         org_depart.PGUID = org_depart_pid_default.GUID;
                         org_depart.PID = org_depart_pid_default.ID.ToInt();
@@ -362,7 +373,11 @@ namespace Business.SyncApi
                     {
                         isChange = true;
                     }
-                    string org_depart_GUID = (org_depart == null) ? string.Empty : org_depart.GUID;
+                    if (!syncAddOrUpdateUserRequest.Code.ToStringEx().Equals(org_user.LOGINNAME))
+                    {
+                        isChange = true;
+                    }
+                    string org_depart_GUID = org_user.DEPARTGUID.ToStringEx();
                     if (!syncAddOrUpdateUserRequest.DeptGUID.ToStringEx().Equals(org_depart_GUID))
                     {
                         isChange = true;

@@ -329,7 +329,7 @@ public partial class ReportService:IReportService
             }
 
 
-            r.Success=true;
+            r.Success=string.IsNullOrEmpty(r.ErrorString);
 
         }
         catch(Exception e)
@@ -353,6 +353,10 @@ public partial class ReportService:IReportService
         }
 
         Tbl_field field=_fDbContext.Tbl_field.Fetch(ConvertExt.ToInt(FIELDID));
+        if(field==null)
+        {
+            r.Success=false;r.ErrorString="未找到！";return r;
+        }
 
         if(field.DICTYPEID>0)//字典项
         {

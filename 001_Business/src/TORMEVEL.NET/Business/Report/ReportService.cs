@@ -51,7 +51,7 @@ namespace Business.Report
                     result.ErrorString = "    无权！";
                     return result;
                 }
-                if (idpk > -1)
+                if (idpk > 0)
                 {
                     action_type = 2;
                 }

@@ -64,7 +64,7 @@ namespace Business.Setting
                 result.Data = _fDbContext.Sz_dictype.FetchPageList(model, pagedQuery);
 
                 result.Success = true;
-                result.Total = _fDbContext.Sz_dictype.FetchCount(pagedQuery);
+                result.Total = _fDbContext.Sz_dictype.FetchCount(model, pagedQuery);
                 result.PageSize = _PageSize;
             }
             catch (Exception ex)
@@ -141,7 +141,7 @@ namespace Business.Setting
                 result.Data = _fDbContext.Sz_dic.FetchPageList(model, pagedQuery);
                 result.Reserve = "list";
                 result.Success = true;
-                result.Total = _fDbContext.Sz_dic.FetchCount(pagedQuery);
+                result.Total = _fDbContext.Sz_dic.FetchCount(model, pagedQuery);
                 result.PageSize = _PageSize;
             }
             catch (Exception ex)
@@ -247,7 +247,7 @@ namespace Business.Setting
                 {
                     model.ID = Convert.ToInt32(id);
                     model = _fDbContext.Sz_dictype.Fetch(new Sz_dictype { ID = model.ID });
-                    if (model == null)
+                    if (model == null || model.USERID != _currentUserService.GetCurrentUserID())
                     {
                         result.Success = false;
                         result.ErrorString = "无此ID!";
@@ -357,7 +357,7 @@ namespace Business.Setting
                 {
                     model.ID = id.ToInt();
                     model = _fDbContext.Sz_dic.Fetch(new Sz_dic { ID = model.ID });
-                    if (model == null)
+                    if (model == null || model.USERID != _currentUserService.GetCurrentUserID())
                     {
                         result.Success = false;
                         result.ErrorString = "无此ID!";
@@ -762,7 +762,7 @@ namespace Business.Setting
                 result.Data = _fDbContext.Sz_syncapp.FetchPageList(model, pagedQuery);
 
                 result.Success = true;
-                result.Total = _fDbContext.Sz_syncapp.FetchCount(pagedQuery);
+                result.Total = _fDbContext.Sz_syncapp.FetchCount(model, pagedQuery);
                 result.PageSize = _PageSize;
             }
             catch (Exception ex)
@@ -809,7 +809,7 @@ namespace Business.Setting
                 {
                     model.ID = id.ToInt();
                     model = _fDbContext.Sz_syncapp.Fetch(new Sz_syncapp { ID = model.ID });
-                    if (model == null)
+                    if (model == null || model.USERID != _currentUserService.GetCurrentUserID())
                     {
                         result.Success = false;
                         result.ErrorString = "无此ID!";
@@ -985,7 +985,7 @@ namespace Business.Setting
                     result.Data.Add(CreateLogEX(o));
                 }
                 result.Success = true;
-                result.Total = _fDbContext.Sz_accesslog.FetchCount(pagedQuery);
+                result.Total = _fDbContext.Sz_accesslog.FetchCount(model, pagedQuery);
                 result.PageSize = _PageSize;
             }
             catch (Exception ex)

@@ -1,12 +1,14 @@
 using System.Collections;
 using System.Data;
 using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Model;
 using Business.UtilHelper;
 
 namespace Business.App;
 
+[Authorize]
 public class AppController:Controller
 {
     private readonly FDbcontext _fDbContext;
