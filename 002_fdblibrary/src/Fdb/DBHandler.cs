@@ -484,7 +484,7 @@ namespace Fdb
                 }
                 else if (value.GetType().ToString().ToLower().Equals("system.boolean"))
                 {
-                    value = value.ToString().ToLower().Equals("true") ? 1 : 0;
+                    value = (bool)value ? 1 : 0;
                     property.SetValue(entity, value, null);
                 }
                 else if (value.GetType().ToString().ToLower().Equals("system.byte[]"))

@@ -93,7 +93,9 @@ namespace Business.Report
                                     groupftext4 = groupftext4 + "o." + field.CODE;
                                 }
                             }
-                            sqltext += (dt.Y_GROUP_FIELDS.Exists(p => p.TYPE == 4) ? groupftext2 : groupftext);
+                            //有日期分组字段时用别名列
+                            bool byDate = dt.Y_GROUP_FIELDS.Exists(p => p.TYPE == 4);
+                            sqltext += (byDate ? groupftext2 : groupftext);
                             if (x_title.TYPE == 10)
                             {
                                 if (jhtitle.GROUP_FIELDID > 0 && !string.IsNullOrEmpty(jhtitle.GROUP_VALS))
@@ -138,7 +140,7 @@ namespace Business.Report
                                 sumcode = "o." + sumfield.CODE;
                             }
                             sqltext = sqltext + "select "
-                                + (dt.Y_GROUP_FIELDS.Exists(p => p.TYPE == 4) ? groupftext4 : groupftext3)
+                                + (byDate ? groupftext4 : groupftext3)
                                 + (string.IsNullOrEmpty(orgkeycode) ? "" : ",o." + orgkeycode)
                                 + "," + sumfunc + "(" + sumcode + ") as sc_val ";
                             sqltext += "from ";
@@ -158,7 +160,7 @@ namespace Business.Report
                             sqltext += ") o ";
                             sqltext = sqltext + "group by " + groupftext3 + (string.IsNullOrEmpty(orgkeycode) ? "" : ",o." + orgkeycode);
                             sqltext += ") s ";
-                            sqltext = sqltext + "group by " + (dt.Y_GROUP_FIELDS.Exists(p => p.TYPE == 4) ? groupftext2 : groupftext);
+                            sqltext = sqltext + "group by " + (byDate ? groupftext2 : groupftext);
                             dt.DS = _fDbContext.FetchBaseDbLogic().FetchDataTable(sqltext, cross_report.WhereHashtable);
                             Build_Region_DS(cross_report, dt);
                             regionds.Add(dt);

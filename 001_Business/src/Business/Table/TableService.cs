@@ -868,12 +868,13 @@ namespace Business.Table
             var lis = _fDbContext.Tbl_field.FetchList("select * from tbl_field where tableid=" + tblid.ToString() + " and ftableid>0");
             foreach (var y in lis)
             {
-                li.Add(UtilHelper.ConvertExt.ToInt(y.FTABLEID));
-                if (parents.Contains(UtilHelper.ConvertExt.ToInt(y.FTABLEID)))
+                int ftableid = UtilHelper.ConvertExt.ToInt(y.FTABLEID);
+                li.Add(ftableid);
+                if (parents.Contains(ftableid))
                 {
                     continue;//引用自身或上级表时不再展开
                 }
-                var lisy = GET_RelationTable_List(UtilHelper.ConvertExt.ToInt(y.FTABLEID), parents);
+                var lisy = GET_RelationTable_List(ftableid, parents);
                 li.AddRange(lisy);
             }
             parents.Remove(tblid);
