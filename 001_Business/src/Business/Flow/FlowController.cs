@@ -20,7 +20,7 @@ namespace Business.Flow
             return View();
         }
 
-        public IActionResult FlowAdd([FromQuery] string? id, string appid)
+        public IActionResult FlowAdd([FromQuery] string id, string appid)
         {
             ViewBag.id = id;
             ViewBag.appid = appid;
@@ -31,14 +31,14 @@ namespace Business.Flow
             return View();
         }
 
-        public IActionResult NodeAdd([FromQuery] string? id, string pid)
+        public IActionResult NodeAdd([FromQuery] string id, string pid)
         {
             ViewBag.id = id;
             ViewBag.pid = pid;
             return View();
         }
 
-        public IActionResult NodeList([FromQuery] string? pid)
+        public IActionResult NodeList([FromQuery] string pid)
         {
             ViewBag.pid = pid;
             return View();

@@ -25,7 +25,7 @@ namespace Business.Report
 
                 string id = dto.ID;
                 int idpk = -1;
-                string rptid = (dto.RPTID);
+                string rptid = dto.RPTID;
                 int rptid_pk = -1;
                 int ver = 0;
 
@@ -119,14 +119,14 @@ namespace Business.Report
                         }
                         if (!string.IsNullOrEmpty(v))
                         {
-                            if(f.TYPE==4)
+                            if(f.TYPE==(int)EFormType.DateTime)
                             {
 
                                 hs_kv.Add(f.CODE, System.Convert.ToDateTime(v));
                             }
                             else
                             {
-                                hs_kv.Add(f.CODE, (v));
+                                hs_kv.Add(f.CODE, v);
                             }
                         
                         }
@@ -135,7 +135,7 @@ namespace Business.Report
 
                 List<ExtendPro> ExtendProList = Fetch_ExtendPro_List(rptid_pk);//存储过程的扩展
                 List<ExtendPro> ExtendProList_action = ExtendProList.Where(p => p.TRIGGER == 5).ToList();//当前操作之前触发
-                result = (RunExtendPro(ExtendProList_action, idpk, hs_kv));
+                result = RunExtendPro(ExtendProList_action, idpk, hs_kv);
                 if (!result.Success)
                 {
                     return result;
@@ -143,7 +143,7 @@ namespace Business.Report
 
                 List<ExtendPlugin> ExtendPluginList = Fetch_ExtendPlugin_List(rptid_pk);//插件的扩展
                 List<ExtendPlugin> ExtendPluginList_action = ExtendPluginList.Where(p => p.TRIGGER == 5).ToList();//当前操作之前触发
-                result = (RunExtendPlugin(ExtendPluginList_action, idpk, hs_kv));
+                result = RunExtendPlugin(ExtendPluginList_action, idpk, hs_kv);
 
 
                 if (!result.Success)
@@ -156,14 +156,14 @@ namespace Business.Report
                 {
                     //添加
                     ExtendProList_action = ExtendProList.Where(p => p.TRIGGER == 1).ToList();//添加之前触发
-                    result = (RunExtendPro(ExtendProList_action, idpk, hs_kv));
+                    result = RunExtendPro(ExtendProList_action, idpk, hs_kv);
                     if (!result.Success)
                     {
                         return result;
                     }
 
                     ExtendPluginList_action = ExtendPluginList.Where(p => p.TRIGGER == 1).ToList();//添加之前触发
-                    result = (RunExtendPlugin(ExtendPluginList_action, idpk, hs_kv));
+                    result = RunExtendPlugin(ExtendPluginList_action, idpk, hs_kv);
                     if (!result.Success)
                     {
                         return result;
@@ -184,14 +184,14 @@ namespace Business.Report
                         idpk = r.ID;
 
                         ExtendProList_action = ExtendProList.Where(p => p.TRIGGER == 2).ToList();//添加之后触发
-                        result = (RunExtendPro(ExtendProList_action, idpk, hs_kv));
+                        result = RunExtendPro(ExtendProList_action, idpk, hs_kv);
                         if (!result.Success)
                         {
                             return result;
                         }
 
                         ExtendPluginList_action = ExtendPluginList.Where(p => p.TRIGGER == 2).ToList();//添加之后触发
-                        result = (RunExtendPlugin(ExtendPluginList_action, idpk, hs_kv));
+                        result = RunExtendPlugin(ExtendPluginList_action, idpk, hs_kv);
                         if (!result.Success)
                         {
                             return result;
@@ -205,14 +205,14 @@ namespace Business.Report
                     //编辑
 
                     ExtendProList_action = ExtendProList.Where(p => p.TRIGGER == 3).ToList();//修改之前
-                    result = (RunExtendPro(ExtendProList_action, idpk, hs_kv));
+                    result = RunExtendPro(ExtendProList_action, idpk, hs_kv);
                     if (!result.Success)
                     {
                         return result;
                     }
 
                     ExtendPluginList_action = ExtendPluginList.Where(p => p.TRIGGER == 3).ToList();//修改之前
-                    result = (RunExtendPlugin(ExtendPluginList_action, idpk, hs_kv));
+                    result = RunExtendPlugin(ExtendPluginList_action, idpk, hs_kv);
                     if (!result.Success)
                     {
                         return result;
@@ -229,14 +229,14 @@ namespace Business.Report
                     if (r.Success)
                     {
                         ExtendProList_action = ExtendProList.Where(p => p.TRIGGER == 4).ToList();//修改之后
-                        result = (RunExtendPro(ExtendProList_action, idpk, hs_kv));
+                        result = RunExtendPro(ExtendProList_action, idpk, hs_kv);
                         if (!result.Success)
                         {
                             return result;
                         }
 
                         ExtendPluginList_action = ExtendPluginList.Where(p => p.TRIGGER == 4).ToList();//修改之后
-                        result = (RunExtendPlugin(ExtendPluginList_action, idpk, hs_kv));
+                        result = RunExtendPlugin(ExtendPluginList_action, idpk, hs_kv);
                         if (!result.Success)
                         {
                             return result;
@@ -247,14 +247,14 @@ namespace Business.Report
                 if (r.Success)
                 {
                     ExtendProList_action = ExtendProList.Where(p => p.TRIGGER == 6).ToList();//当前操作之后触发
-                    result = (RunExtendPro(ExtendProList_action, idpk, hs_kv));
+                    result = RunExtendPro(ExtendProList_action, idpk, hs_kv);
                     if (!result.Success)
                     {
                         return result;
                     }
 
                     ExtendPluginList_action = ExtendPluginList.Where(p => p.TRIGGER == 6).ToList();//当前操作之后触发
-                    result = (RunExtendPlugin(ExtendPluginList_action, idpk, hs_kv));
+                    result = RunExtendPlugin(ExtendPluginList_action, idpk, hs_kv);
                     if (!result.Success)
                     {
                         return result;
@@ -452,7 +452,7 @@ namespace Business.Report
                                         qf.KEYS.Add(k);
                                     }
                                 }
-                                else if (f.TYPE == 4)//年
+                                else if (f.TYPE == (int)EFormType.DateTime)//年
                                 {
                                     qf.KEYS = new List<Key>();
                                     object o_min = _fDbContext.FetchBaseDbLogic().FetchDataObject("select min(year(" + f.CODE + ")) from " + dt.CODE);
@@ -594,15 +594,9 @@ namespace Business.Report
         /// <returns></returns>
         public List<Model.Rpt_reportelement> FetchElements(int rptid, int structtype)
         {
-            List<Model.Rpt_reportelement> elements = new List<Rpt_reportelement>();
-
-            
             string strsql = "select * from Rpt_reportelement where STRUCTUREID in (select id from Rpt_reportstructure where reportid="+rptid.ToString()+" and type="+structtype.ToString()+")";
 
-
-            elements = _fDbContext.Rpt_reportelement.FetchList(strsql);
-
-            return elements;
+            return _fDbContext.Rpt_reportelement.FetchList(strsql);
         }
 
 

@@ -140,10 +140,10 @@ namespace Business.Report
                     }
                     else
                     {
-                        Tbl_field fie= listKBDZD.FirstOrDefault(p => p.ID.ToInt().ToString() == paramORDERBY);
-                        if (fie != null)
+                        Tbl_field sortField = listKBDZD.FirstOrDefault(p => p.ID.ToInt().ToString() == paramORDERBY);
+                        if (sortField != null)
                         {
-                            query.SortClause = "t." + fie.CODE + " ";
+                            query.SortClause = "t." + sortField.CODE + " ";
                             query.SortClause += paramORDERTYPE == "0" ? "desc" : "asc";
                         }
                     }
@@ -367,10 +367,9 @@ namespace Business.Report
                         Tbl_field fkField = allFields.FirstOrDefault(p => p.FTABLEID > 0);
                         if (fkField != null)
                         {
-                            Fw_flow ffwentity = new Fw_flow();
                             Rpt_report fRptReportEntity = _fDbContext.Rpt_report.Fetch(new Rpt_report { TABLEID = fkField.FTABLEID.ToInt(), TYPE = 2 });
                             if (fRptReportEntity != null) { 
-                                ffwentity = _fDbContext.Fw_flow.Fetch(new Fw_flow { REPORTID = fRptReportEntity.ID.ToInt() });//子表对应流程
+                                Fw_flow ffwentity = _fDbContext.Fw_flow.Fetch(new Fw_flow { REPORTID = fRptReportEntity.ID.ToInt() });//子表对应流程
                                 if (ffwentity != null) {
                                     query.FieldIDS += ",(select bizstatus from v_" + ffwentity.CODE + " v_" + ffwentity.CODE + "2 where v_" + ffwentity.CODE + "2.bizid = t." + fkField.CODE + ") as flow_bizstatus"; 
                                 }
@@ -515,11 +514,10 @@ namespace Business.Report
 		public List<ExtendPro> Fetch_ExtendPro_List(int rptid)
 		{
 			List<ExtendPro> result = new List<ExtendPro>();
-			Logic<Rpt_reportstructure> rpt_reportstructure = this._fDbContext.Rpt_reportstructure;
-			Rpt_reportstructure rpt_reportstructur = new Rpt_reportstructure();
-			rpt_reportstructur.REPORTID = new int?(rptid);
-			rpt_reportstructur.TYPE = new int?(14);
-			foreach (Rpt_reportstructure currententity in rpt_reportstructure.FetchList(rpt_reportstructur))
+			Rpt_reportstructure rpt_reportstructure = new Rpt_reportstructure();
+			rpt_reportstructure.REPORTID = rptid;
+			rpt_reportstructure.TYPE = 14;
+			foreach (Rpt_reportstructure currententity in this._fDbContext.Rpt_reportstructure.FetchList(rpt_reportstructure))
 			{
 				ExtendPro item = this.Fetch_ExtendPro(currententity.ID.ToInt());
 				result.Add(item);
@@ -533,14 +531,14 @@ namespace Business.Report
 			result.ID = structureid;
 			List<Rpt_reportelement> list = this._fDbContext.Rpt_reportelement.FetchList(new Rpt_reportelement
 			{
-				STRUCTUREID = new int?(structureid)
+				STRUCTUREID = structureid
 			});
-			Rpt_reportelement rpt_reportelement = list.FirstOrDefault((Rpt_reportelement p) => p.ELEMENTNAME == "PKZGCMC");
+			Rpt_reportelement rpt_reportelement = list.FirstOrDefault(p => p.ELEMENTNAME == "PKZGCMC");
 			if (rpt_reportelement != null)
 			{
 				result.NAME = rpt_reportelement.ELEMENTVALUE;
 			}
-			rpt_reportelement = list.FirstOrDefault((Rpt_reportelement p) => p.ELEMENTNAME == "PKZTRIGGER");
+			rpt_reportelement = list.FirstOrDefault(p => p.ELEMENTNAME == "PKZTRIGGER");
 			if (rpt_reportelement != null)
 			{
 				result.TRIGGER = rpt_reportelement.ELEMENTVALUE.ToInt();
@@ -551,11 +549,10 @@ namespace Business.Report
 		public List<ExtendPlugin> Fetch_ExtendPlugin_List(int rptid)
 		{
 			List<ExtendPlugin> result = new List<ExtendPlugin>();
-			Logic<Rpt_reportstructure> rpt_reportstructure = this._fDbContext.Rpt_reportstructure;
-			Rpt_reportstructure rpt_reportstructur = new Rpt_reportstructure();
-			rpt_reportstructur.REPORTID = new int?(rptid);
-			rpt_reportstructur.TYPE = new int?(15);
-			foreach (Rpt_reportstructure currententity in rpt_reportstructure.FetchList(rpt_reportstructur))
+			Rpt_reportstructure rpt_reportstructure = new Rpt_reportstructure();
+			rpt_reportstructure.REPORTID = rptid;
+			rpt_reportstructure.TYPE = 15;
+			foreach (Rpt_reportstructure currententity in this._fDbContext.Rpt_reportstructure.FetchList(rpt_reportstructure))
 			{
 				ExtendPlugin item = this.Fetch_ExtendPlugin(currententity.ID.ToInt());
 				result.Add(item);
@@ -569,19 +566,19 @@ namespace Business.Report
 			result.ID = structureid;
 			List<Rpt_reportelement> list = this._fDbContext.Rpt_reportelement.FetchList(new Rpt_reportelement
 			{
-				STRUCTUREID = new int?(structureid)
+				STRUCTUREID = structureid
 			});
-			Rpt_reportelement rpt_reportelement = list.FirstOrDefault((Rpt_reportelement p) => p.ELEMENTNAME == "QKZDLLMC");
+			Rpt_reportelement rpt_reportelement = list.FirstOrDefault(p => p.ELEMENTNAME == "QKZDLLMC");
 			if (rpt_reportelement != null)
 			{
 				result.DLLNAME = rpt_reportelement.ELEMENTVALUE;
 			}
-			rpt_reportelement = list.FirstOrDefault((Rpt_reportelement p) => p.ELEMENTNAME == "QKZLXMC");
+			rpt_reportelement = list.FirstOrDefault(p => p.ELEMENTNAME == "QKZLXMC");
 			if (rpt_reportelement != null)
 			{
 				result.NAME = rpt_reportelement.ELEMENTVALUE;
 			}
-			rpt_reportelement = list.FirstOrDefault((Rpt_reportelement p) => p.ELEMENTNAME == "QKZTRIGGER");
+			rpt_reportelement = list.FirstOrDefault(p => p.ELEMENTNAME == "QKZTRIGGER");
 			if (rpt_reportelement != null)
 			{
 				result.TRIGGER = rpt_reportelement.ELEMENTVALUE.ToInt();
@@ -592,11 +589,10 @@ namespace Business.Report
 		public List<MountButton> Fetch_MountButton_List(int rptid)
 		{
 			List<MountButton> result = new List<MountButton>();
-			Logic<Rpt_reportstructure> rpt_reportstructure = this._fDbContext.Rpt_reportstructure;
-			Rpt_reportstructure rpt_reportstructur = new Rpt_reportstructure();
-			rpt_reportstructur.REPORTID = new int?(rptid);
-			rpt_reportstructur.TYPE = new int?(16);
-			foreach (Rpt_reportstructure currententity in rpt_reportstructure.FetchList(rpt_reportstructur))
+			Rpt_reportstructure rpt_reportstructure = new Rpt_reportstructure();
+			rpt_reportstructure.REPORTID = rptid;
+			rpt_reportstructure.TYPE = 16;
+			foreach (Rpt_reportstructure currententity in this._fDbContext.Rpt_reportstructure.FetchList(rpt_reportstructure))
 			{
 				MountButton item = this.Fetch_MountButton(currententity.ID.ToInt());
 				result.Add(item);
@@ -610,29 +606,29 @@ namespace Business.Report
 			result.ID = structureid;
 			List<Rpt_reportelement> list = this._fDbContext.Rpt_reportelement.FetchList(new Rpt_reportelement
 			{
-				STRUCTUREID = new int?(structureid)
+				STRUCTUREID = structureid
 			});
-			Rpt_reportelement rpt_reportelement = list.FirstOrDefault((Rpt_reportelement p) => p.ELEMENTNAME == "RGZANMC");
+			Rpt_reportelement rpt_reportelement = list.FirstOrDefault(p => p.ELEMENTNAME == "RGZANMC");
 			if (rpt_reportelement != null)
 			{
 				result.RGZANMC = rpt_reportelement.ELEMENTVALUE;
 			}
-			rpt_reportelement = list.FirstOrDefault((Rpt_reportelement p) => p.ELEMENTNAME == "RMBYSXH");
+			rpt_reportelement = list.FirstOrDefault(p => p.ELEMENTNAME == "RMBYSXH");
 			if (rpt_reportelement != null)
 			{
 				result.RMBYSXH = rpt_reportelement.ELEMENTVALUE;
 			}
-			rpt_reportelement = list.FirstOrDefault((Rpt_reportelement p) => p.ELEMENTNAME == "RMBWJMC");
+			rpt_reportelement = list.FirstOrDefault(p => p.ELEMENTNAME == "RMBWJMC");
 			if (rpt_reportelement != null)
 			{
 				result.RMBWJMC = rpt_reportelement.ELEMENTVALUE;
 			}
-			rpt_reportelement = list.FirstOrDefault((Rpt_reportelement p) => p.ELEMENTNAME == "RMBID");
+			rpt_reportelement = list.FirstOrDefault(p => p.ELEMENTNAME == "RMBID");
 			if (rpt_reportelement != null)
 			{
 				result.RMBID = rpt_reportelement.ELEMENTVALUE;
 			}
-			rpt_reportelement = list.FirstOrDefault((Rpt_reportelement p) => p.ELEMENTNAME == "RFUNNAME");
+			rpt_reportelement = list.FirstOrDefault(p => p.ELEMENTNAME == "RFUNNAME");
 			if (rpt_reportelement != null)
 			{
 				result.RFUNNAME = rpt_reportelement.ELEMENTVALUE;
@@ -642,11 +638,10 @@ namespace Business.Report
 		public List<JH_TITLE> Fetch_JH_TITLE_List(int rptid)
 		{
 			List<JH_TITLE> result = new List<JH_TITLE>();
-			Logic<Rpt_reportstructure> rpt_reportstructure = this._fDbContext.Rpt_reportstructure;
-			Rpt_reportstructure rpt_reportstructur = new Rpt_reportstructure();
-			rpt_reportstructur.REPORTID = new int?(rptid);
-			rpt_reportstructur.TYPE = new int?(10);
-			foreach (Rpt_reportstructure currententity in rpt_reportstructure.FetchList(rpt_reportstructur))
+			Rpt_reportstructure rpt_reportstructure = new Rpt_reportstructure();
+			rpt_reportstructure.REPORTID = rptid;
+			rpt_reportstructure.TYPE = (int)E_Rpt_StructureType.CJSL;
+			foreach (Rpt_reportstructure currententity in this._fDbContext.Rpt_reportstructure.FetchList(rpt_reportstructure))
 			{
 				JH_TITLE item = this.Fetch_JH_TITLE(currententity.ID.ToInt());
 				result.Add(item);

@@ -32,7 +32,7 @@ namespace Business.Report
                 }
                 int ReportElement_ID = id.ToInt();
 
-                Rpt_reportstructure rpt_reportstructure = _fDbContext.Rpt_reportstructure.Fetch((long)ReportElement_ID);
+                Rpt_reportstructure rpt_reportstructure = _fDbContext.Rpt_reportstructure.Fetch(ReportElement_ID);
                 if (rpt_reportstructure == null)
                 {
                     result.Success = false;
@@ -146,7 +146,7 @@ namespace Business.Report
                     result.MSG = "group_fh_title";
 
                     #region 表名的ELEMENTVALUE赋值为："ID#NAME"
-                    Tbl_table tbl_table = SetReportTableElement(rpt_reportelement_list, "MLYSJB", rpt_reportstructure.REPORTID.ToInt());
+                    SetReportTableElement(rpt_reportelement_list, "MLYSJB", rpt_reportstructure.REPORTID.ToInt());
 
                     #endregion
 
@@ -179,7 +179,7 @@ namespace Business.Report
                     #endregion
 
                     #region 表名的ELEMENTVALUE赋值为："ID#NAME"
-                    tbl_table = SetReportTableElement(rpt_reportelement_list, "MDDDGXB", 0);
+                    SetReportTableElement(rpt_reportelement_list, "MDDDGXB", 0);
                     #endregion
                 }//TYPE=12分组统计
                 else if (rpt_reportstructure.TYPE == 12)
@@ -231,7 +231,7 @@ namespace Business.Report
         public List<Model.Key> SetTabPageKeyList(int rptid)
         {
             List<Model.Key> keyList = new List<Key>();
-            List<Rpt_reportstructure> list = _fDbContext.Rpt_reportstructure.FetchList(new Rpt_reportstructure { REPORTID = rptid ,TYPE=7 });
+            List<Rpt_reportstructure> list = _fDbContext.Rpt_reportstructure.FetchList(new Rpt_reportstructure { REPORTID = rptid ,TYPE=(int)EstructureType.TAB });
             foreach (var item in list)
             {
                 Rpt_reportelement element = _fDbContext.Rpt_reportelement.Fetch(new Rpt_reportelement { STRUCTUREID = item.ID.ToInt(), ELEMENTNAME = "IBQYMC" });
@@ -385,7 +385,7 @@ namespace Business.Report
                 }
                 int int_ReportElement_ID = id.ToInt();
 
-                var old_rpt_reportstructure = _fDbContext.Rpt_reportstructure.Fetch((long)int_ReportElement_ID);
+                var old_rpt_reportstructure = _fDbContext.Rpt_reportstructure.Fetch(int_ReportElement_ID);
                 if (old_rpt_reportstructure == null)
                 {
                     result.Success = false;

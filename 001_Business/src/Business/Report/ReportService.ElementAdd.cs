@@ -448,7 +448,7 @@ namespace Business.Report
                         Tbl_field groupfield = _fDbContext.Tbl_field.Fetch(UtilHelper.ConvertExt.ToInt(groupelement.ELEMENTVALUE));
                         if (groupfield != null)
                         {
-                            if (groupfield.TYPE == 4)
+                            if (groupfield.TYPE == (int)EFormType.DateTime)
                             {
                                 if (group_flelement.Count > 0)
                                 {
@@ -511,10 +511,10 @@ namespace Business.Report
                     {
                         if (l_reportstructure.ID > 0)
                         {
-                            Rpt_reportelement exis_reportelement = _fDbContext.Rpt_reportelement.Fetch(new Rpt_reportelement() { STRUCTUREID = UtilHelper.ConvertExt.ToInt(l_reportstructure.ID), ELEMENTNAME = lreportelement.ELEMENTNAME });
-                            if (exis_reportelement != null)
+                            Rpt_reportelement existing_reportelement = _fDbContext.Rpt_reportelement.Fetch(new Rpt_reportelement() { STRUCTUREID = UtilHelper.ConvertExt.ToInt(l_reportstructure.ID), ELEMENTNAME = lreportelement.ELEMENTNAME });
+                            if (existing_reportelement != null)
                             {
-                                lreportelement.ID = exis_reportelement.ID;
+                                lreportelement.ID = existing_reportelement.ID;
                             }
                         }
                         if (lreportelement.ID > 0)

@@ -34,7 +34,7 @@ namespace Business.Report
             string pid = dto.RPTID;
             //navReportID
             int navReportID = 0;
-            bool AddData = false;
+            bool canAudit = false;
             if (string.IsNullOrEmpty(pid))
             {
                 r.Success = false;
@@ -44,7 +44,7 @@ namespace Business.Report
             int _rptid = pid.ToInt();
             try
             {
-                //3.1.回访权限
+                //访问权限
                 int action_type = 1;
                 Model.ResourceIsPermitDto resourceIsPermitDto = new ResourceIsPermitDto();
                 resourceIsPermitDto.rptid = dto.RPTID;
@@ -68,10 +68,10 @@ namespace Business.Report
                     return r;
                 }
                 navReportID = these_navs_auth.Reserve3.ToInt();
-                #region 随便下载部分权限
+                #region 审核权限
                 if (these_navs_auth.Data.Where(p => p.RESOURCETYPE == 4 && (p.ACTIONTYPE == 5 || p.ACTIONTYPE == 6) && p.REPORTID == navReportID).Count() > 0)
                 {
-                    AddData = true;
+                    canAudit = true;
                 }
                 #endregion
 
@@ -200,7 +200,7 @@ namespace Business.Report
                                             foreach (Ot_Affix ot_Affix in affix_list)
                                             {
                                                 Key key1 = new Key();
-                                                key1.Name = ot_Affix.CURNAME + "#" + ot_Affix.ORINAME; ;
+                                                key1.Name = ot_Affix.CURNAME + "#" + ot_Affix.ORINAME;
                                                 key1.Code = ot_Affix.GUID;
                                                 key1.Type = Path.GetExtension(ot_Affix.ORINAME);
                                                 t.KEYS.Add(key1);
@@ -328,9 +328,8 @@ namespace Business.Report
                 r.Data = r.Data.OrderBy(p => p.SORT).ToList();
 
                 #endregion
-                List<MountButton> li_temp = Fetch_MountButton_List(_rptid);
-                r.Obj3 = li_temp;
-                r.Obj4 = AddData;
+                r.Obj3 = Fetch_MountButton_List(_rptid);
+                r.Obj4 = canAudit;
                 r.Success = true;
                 r.Reserve3 = these_navs_auth.Reserve3;
             }
@@ -356,8 +355,7 @@ namespace Business.Report
                 Rpt_reportelement el_temp = li.FirstOrDefault(p => p.ELEMENTNAME == elementname);
                 if (el_temp != null && !string.IsNullOrEmpty(el_temp.ELEMENTVALUE))
                 {
-                    Tbl_field tbl_field = new Tbl_field();
-                    tbl_field = _fDbContext.Tbl_field.Fetch(Convert.ToInt32(el_temp.ELEMENTVALUE));
+                    Tbl_field tbl_field = _fDbContext.Tbl_field.Fetch(Convert.ToInt32(el_temp.ELEMENTVALUE));
                     if (tbl_field != null)
                     {
                         r.Add(tbl_field);

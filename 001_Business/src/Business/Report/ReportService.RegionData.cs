@@ -14,12 +14,12 @@ namespace Business.Report
             {
                 JH_TITLE jhtitle = new JH_TITLE();
                 FH_TITLE fhtitle = new FH_TITLE();
-                if (x_title.TYPE == 10)
+                if (x_title.TYPE == (int)E_Rpt_StructureType.CJSL)
                 {
                     jhtitle = cross_report.Jh_Title_List.FirstOrDefault(p => p.ID == x_title.ID.ToInt());
                     if (jhtitle == null || (jhtitle.GROUP_FIELDID > 0 && string.IsNullOrEmpty(jhtitle.GROUP_VALS))) { throw new Exception("X聚合标题未配置分组值"); }
                 }
-                else if (x_title.TYPE == 11)
+                else if (x_title.TYPE == (int)E_Rpt_StructureType.FZ)
                 {
                     fhtitle = cross_report.Fh_Title_List.FirstOrDefault(p => p.ID == x_title.ID.ToInt());
                     if (fhtitle == null || string.IsNullOrEmpty(fhtitle.GROUP_VALS))
@@ -31,7 +31,7 @@ namespace Business.Report
                 }
                 foreach (var y_title in cross_report.Y_Leaf_Title_List)
                 {
-                    if (x_title.TYPE != 3 && y_title.TYPE != 3)
+                    if (x_title.TYPE != (int)E_Rpt_StructureType.JSL && y_title.TYPE != (int)E_Rpt_StructureType.JSL)
                     {
                         REGION_DS dt = new REGION_DS();
                         dt.X_ID = x_title.ID.ToInt();
@@ -40,12 +40,12 @@ namespace Business.Report
                         Fetch_Y_GROUP_FIELDS(cross_report, y_title, dt.Y_GROUP_FIELDS);
                         JH_TITLE jhtitle2 = new JH_TITLE();
                         FH_TITLE fhtitle2 = new FH_TITLE();
-                        if (y_title.TYPE == 10)
+                        if (y_title.TYPE == (int)E_Rpt_StructureType.CJSL)
                         {
                             jhtitle2 = cross_report.Jh_Title_List.FirstOrDefault(p => p.ID == y_title.ID.ToInt());
                             if (jhtitle2 == null) { throw new Exception("Y聚合标题未配置分组值"); }
                         }
-                        else if (y_title.TYPE == 11)
+                        else if (y_title.TYPE == (int)E_Rpt_StructureType.FZ)
                         {
                             fhtitle2 = cross_report.Fh_Title_List.FirstOrDefault(p => p.ID == y_title.ID.ToInt());
                             if (fhtitle2 == null)
@@ -68,7 +68,7 @@ namespace Business.Report
                                 if (!string.IsNullOrEmpty(groupftext2)) { groupftext2 += ","; }
                                 if (!string.IsNullOrEmpty(groupftext3)) { groupftext3 += ","; }
                                 if (!string.IsNullOrEmpty(groupftext4)) { groupftext4 += ","; }
-                                if (field.TYPE == 4)
+                                if (field.TYPE == (int)EFormType.DateTime)
                                 {
                                     if (cross_report.Fh_Title_List.Exists(p => p.GROUP_FIELDID == field.ID && p.GROUP_TYPE == 1))
                                     {
@@ -94,9 +94,9 @@ namespace Business.Report
                                 }
                             }
                             //有日期分组字段时用别名列
-                            bool byDate = dt.Y_GROUP_FIELDS.Exists(p => p.TYPE == 4);
+                            bool byDate = dt.Y_GROUP_FIELDS.Exists(p => p.TYPE == (int)EFormType.DateTime);
                             sqltext += (byDate ? groupftext2 : groupftext);
-                            if (x_title.TYPE == 10)
+                            if (x_title.TYPE == (int)E_Rpt_StructureType.CJSL)
                             {
                                 if (jhtitle.GROUP_FIELDID > 0 && !string.IsNullOrEmpty(jhtitle.GROUP_VALS))
                                 {
@@ -115,7 +115,7 @@ namespace Business.Report
                                     sqltext = sqltext + ",Sum(s.sc_val) as f_" + jhtitle.ID.ToInt();
                                 }
                             }
-                            else if (x_title.TYPE == 11)
+                            else if (x_title.TYPE == (int)E_Rpt_StructureType.FZ)
                             {
                                 //按月分组的日期字段未配置分组值时，按12个月分组
                                 foreach (var vals in (string.IsNullOrEmpty(fhtitle.GROUP_VALS) ? string.Join(",", Enumerable.Range(1, 12)) : fhtitle.GROUP_VALS).Split(','))
@@ -186,8 +186,7 @@ namespace Business.Report
             var removeField = "";
             foreach (var field in region_ds.Y_GROUP_FIELDS)
             {
-                var fh_title = cross_report.Fh_Title_List.FirstOrDefault(p => p.ID == region_ds.Y_ID);
-                if (field.TYPE == 4)
+                if (field.TYPE == (int)EFormType.DateTime)
                 {
                     if (cross_report.Fh_Title_List.Exists(p => p.GROUP_FIELDID == field.ID && p.GROUP_TYPE == 1))
                     {
@@ -276,7 +275,7 @@ namespace Business.Report
                 int ytilecol_index = 0;
                 foreach (var y_title in cross_report.Y_Leaf_Title_List)
                 {
-                    if (x_title.TYPE != 3 && y_title.TYPE != 3)
+                    if (x_title.TYPE != (int)E_Rpt_StructureType.JSL && y_title.TYPE != (int)E_Rpt_StructureType.JSL)
                     {
                         var lt_ds = cross_report.Region_Ds_List.FirstOrDefault(p =>
                         p.X_ID == x_title.ID.ToInt()
@@ -303,7 +302,7 @@ namespace Business.Report
 
                 if (xtilecol_index == 0)
                 {
-                    report_ds = (DataTable)xreport_ds.Copy();
+                    report_ds = xreport_ds.Copy();
                 }
                 else
                 {

@@ -17,53 +17,52 @@ public partial class ReportService:IReportService
         if(cross_report.Rpt_Report.TYPE==4)//DBDZD
         {
             List<Tbl_field> fieldList= _fDbContext.Tbl_field.FetchList(new Tbl_field(){TABLEID=ConvertExt.ToInt(cross_report.Tbl_Table.ID) });
-            Tbl_field folderField= fieldList.Where(p=>p.FTABLEID!=null&&p.FTABLEID>0).FirstOrDefault();
+            Tbl_field fkField= fieldList.Where(p=>p.FTABLEID!=null&&p.FTABLEID>0).FirstOrDefault();
 
-            if(folderField!=null)
+            if(fkField!=null)
             {
-                Fw_flow fw_flow=new Fw_flow();
-                Rpt_report rpt_Report= _fDbContext.Rpt_report.Fetch(new Rpt_report(){ TABLEID=ConvertExt.ToInt(folderField.FTABLEID),TYPE=2 });//参数报表
+                Rpt_report rpt_Report= _fDbContext.Rpt_report.Fetch(new Rpt_report(){ TABLEID=ConvertExt.ToInt(fkField.FTABLEID),TYPE=2 });//参数报表
                 if(rpt_Report!=null)
                 {            
 
-                    fw_flow= _fDbContext.Fw_flow.Fetch(new Fw_flow(){ REPORTID=ConvertExt.ToInt(rpt_Report.ID)});
+                    Fw_flow fw_flow= _fDbContext.Fw_flow.Fetch(new Fw_flow(){ REPORTID=ConvertExt.ToInt(rpt_Report.ID)});
 
                     if(fw_flow!=null)
                     {
 
-                       cross_report.WhereClause=folderField.CODE+" in (select bizid from v_"+fw_flow.CODE+" where IS_VIEWABLE("+_currentUserService.GetCurrentUserID()+",'"+_currentUserService.GetCurrentUserRoleIDS()+"',adduserid,flowid,NEXTSN,bizstatus) and bizstatus>1 and NEXTSN = CURRFLOWNODESN)";  
+                       cross_report.WhereClause=fkField.CODE+" in (select bizid from v_"+fw_flow.CODE+" where IS_VIEWABLE("+_currentUserService.GetCurrentUserID()+",'"+_currentUserService.GetCurrentUserRoleIDS()+"',adduserid,flowid,NEXTSN,bizstatus) and bizstatus>1 and NEXTSN = CURRFLOWNODESN)";  
                     }
                 }
             }
         }
         cross_report.WhereHashtable=new  NHashtable(); 
 
-        List<Rpt_reportelement>? rpt_Reportelement_List1 = FetchElements( ConvertExt.ToInt(cross_report.Rpt_Report.ID),4);
+        List<Rpt_reportelement> rpt_Reportelement_List1 = FetchElements( ConvertExt.ToInt(cross_report.Rpt_Report.ID),4);
 
         List<Tbl_field> tbl_field_List=FetchFieldListByRPTID( ConvertExt.ToInt(cross_report.Rpt_Report.ID),"DBDZD");//是否查找条件
         foreach(Tbl_field tbl_field0 in tbl_field_List)
         {
-            string? Reserve6=FetchElementValue(rpt_Reportelement_List1, "DBDZD", 
+            string select=FetchElementValue(rpt_Reportelement_List1, "DBDZD", 
                     tbl_field0.ID.ToString(),"DKJBXXS");
 
-            string? expformat=FetchElementValue(rpt_Reportelement_List1, "DBDZD", 
+            string expformat=FetchElementValue(rpt_Reportelement_List1, "DBDZD", 
                     tbl_field0.ID.ToString(),"DGSEXP");
 
-            string? val=Common.GetJsonElementValue(postJSON,tbl_field0.CODE);
+            string val=Common.GetJsonElementValue(postJSON,tbl_field0.CODE);
 
             if(string.IsNullOrEmpty(val))
             {
-                if(tbl_field0.TYPE==4&&Reserve6=="3")//年份类型
+                if(tbl_field0.TYPE==4&&select=="3")//年份类型
                 {
                    
                     val=DateTime.Now.Year.ToString();
                 }
             }                      
-            if(!string.IsNullOrEmpty(val)||Reserve6=="2"||Reserve6=="7")
+            if(!string.IsNullOrEmpty(val)||select=="2"||select=="7")
             {
                 if(tbl_field0.TYPE==1||tbl_field0.TYPE==2)
                 {
-                    if(Reserve6=="1"||Reserve6=="3"||Reserve6=="4"||Reserve6=="5")//等于类
+                    if(select=="1"||select=="3"||select=="4"||select=="5")//等于类
                     {
                         if(!string.IsNullOrEmpty(cross_report.WhereClause))
                         {
@@ -73,10 +72,10 @@ public partial class ReportService:IReportService
 
                         cross_report.WhereHashtable.Add(tbl_field0.CODE, val);
                     }
-                    else if(Reserve6=="2")//范围
+                    else if(select=="2")//范围
                     {
-                        string? val1=Common.GetJsonElementValue(postJSON,"min_"+tbl_field0.CODE);
-                        string? val2=Common.GetJsonElementValue(postJSON,"max_"+tbl_field0.CODE);
+                        string val1=Common.GetJsonElementValue(postJSON,"min_"+tbl_field0.CODE);
+                        string val2=Common.GetJsonElementValue(postJSON,"max_"+tbl_field0.CODE);
 
                         if(!string.IsNullOrEmpty(val1))
                         {
@@ -123,7 +122,7 @@ public partial class ReportService:IReportService
                     {
                         expformat="yyyyMMdd";
                     }
-                    if(Reserve6=="3")//年份
+                    if(select=="3")//年份
                     {
                         if(!string.IsNullOrEmpty(cross_report.WhereClause))
                         {
@@ -133,7 +132,7 @@ public partial class ReportService:IReportService
 
                         cross_report.WhereHashtable.Add(tbl_field0.CODE, val);
                     } 
-                    else if(Reserve6=="6")//年月
+                    else if(select=="6")//年月
                     {
                         
                         if(!string.IsNullOrEmpty(cross_report.WhereClause))
@@ -147,11 +146,11 @@ public partial class ReportService:IReportService
                         cross_report.WhereHashtable.Add(tbl_field0.CODE, "%"+Convert.ToDateTime(val).ToString(expformat)+"%");
                                                                 
                     } 
-                    else if(Reserve6=="7")//日期范围
+                    else if(select=="7")//日期范围
                     {
 
-                        string? val1=Common.GetJsonElementValue(postJSON,"min_"+tbl_field0.CODE);
-                        string? val2=Common.GetJsonElementValue(postJSON,"max_"+tbl_field0.CODE);
+                        string val1=Common.GetJsonElementValue(postJSON,"min_"+tbl_field0.CODE);
+                        string val2=Common.GetJsonElementValue(postJSON,"max_"+tbl_field0.CODE);
 
                         if(!string.IsNullOrEmpty(val1))
                         {
@@ -245,7 +244,7 @@ public partial class ReportService:IReportService
 
             cross_report.Y_Leaf_Title_List= Fetch_Leaf_Title_List(cross_report,ConvertExt.ToInt(cross_report.Y_Root.ID),2);//获取竖坐标所有叶子节点
 
-            Rpt_reportstructure? rpt_Reportstructure_y=cross_report.Y_Leaf_Title_List.FirstOrDefault();//获取竖坐标第一个叶子节点
+            Rpt_reportstructure rpt_Reportstructure_y=cross_report.Y_Leaf_Title_List.FirstOrDefault();//获取竖坐标第一个叶子节点
             if(rpt_Reportstructure_y==null)
             {
                 r.Success=false;r.ErrorString="Y方向无标题定义";return r;
@@ -305,9 +304,7 @@ public partial class ReportService:IReportService
 
             if(EXPORT!="true")//如果是正常基本计算展示
             {                
-                ArrayList l=Common.DataTableToArrayList(cross_report.DataSource);
-    
-                r.Model=l;
+                r.Model=Common.DataTableToArrayList(cross_report.DataSource);
 
                 r.Obj=cross_report.X_Title_List;//行标题
 
@@ -379,20 +376,20 @@ public partial class ReportService:IReportService
 
     public Rpt_reportstructure GETRoot(int elemID)
     {
-        Rpt_reportstructure folder= _fDbContext.Rpt_reportstructure.Fetch(elemID);
+        Rpt_reportstructure structure= _fDbContext.Rpt_reportstructure.Fetch(elemID);
 
-        if(folder!=null)
+        if(structure!=null)
         {
-            Rpt_reportstructure p_folder= _fDbContext.Rpt_reportstructure.Fetch(ConvertExt.ToInt(folder.PID));
-            if(p_folder!=null)
+            Rpt_reportstructure p_structure= _fDbContext.Rpt_reportstructure.Fetch(ConvertExt.ToInt(structure.PID));
+            if(p_structure!=null)
             {
-                if(p_folder.TYPE==100||p_folder.TYPE==200)
+                if(p_structure.TYPE==100||p_structure.TYPE==200)
                 {
-                    return p_folder;
+                    return p_structure;
                 }
                 else
                 {
-                    return GETRoot(ConvertExt.ToInt(p_folder.ID));
+                    return GETRoot(ConvertExt.ToInt(p_structure.ID));
                 }
             }
         }

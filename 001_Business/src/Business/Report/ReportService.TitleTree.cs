@@ -20,12 +20,12 @@ namespace Business.Report
          */
         public void Fetch_Title_List(Cross_Report cross_report, int root_structure_id, int level)
         {
-            foreach (var child_structure in cross_report.All_Structure_List.Where(p => p.PID == root_structure_id && (p.TYPE == 10 || p.TYPE == 11)).ToList())
+            foreach (var child_structure in cross_report.All_Structure_List.Where(p => p.PID == root_structure_id && (p.TYPE == (int)E_Rpt_StructureType.CJSL || p.TYPE == (int)E_Rpt_StructureType.FZ)).ToList())
             {
                 List<Key> temp_keyList = new List<Key>();
 
                 //聚合
-                if (child_structure.TYPE == 10)
+                if (child_structure.TYPE == (int)E_Rpt_StructureType.CJSL)
                 {
                     JH_TITLE jh_title = cross_report.Jh_Title_List.FirstOrDefault(p => p.ID == child_structure.ID.ToInt());
                     if (jh_title == null)
@@ -59,7 +59,7 @@ namespace Business.Report
                     temp_keyList.Add(key);
                 }
                 //复合
-                else if (child_structure.TYPE == 11)
+                else if (child_structure.TYPE == (int)E_Rpt_StructureType.FZ)
                 {
                     FH_TITLE fh_title = cross_report.Fh_Title_List.FirstOrDefault(p => p.ID == child_structure.ID.ToInt());
                     if (fh_title == null)
@@ -69,7 +69,7 @@ namespace Business.Report
                     Tbl_table from_table = Fetch_FromTable(child_structure, cross_report);
                     Tbl_field refer_field = Fetch_GroupField(child_structure, cross_report);
 
-                    if (refer_field != null && (refer_field.DICTYPEID > 0 || refer_field.ORGKEY == 1 || refer_field.TYPE == 4))
+                    if (refer_field != null && (refer_field.DICTYPEID > 0 || refer_field.ORGKEY == 1 || refer_field.TYPE == (int)EFormType.DateTime))
                     {
                         //参与分组字段是数据字典
                         if (refer_field != null && refer_field.DICTYPEID > 0)
@@ -135,7 +135,7 @@ namespace Business.Report
                             temp_keyList.AddRange(new_temp_keyList);
                         }
                         //参与分组字段是日期
-                        else if (refer_field.TYPE == 4)
+                        else if (refer_field.TYPE == (int)EFormType.DateTime)
                         {
                             List<Key> new_temp_keyList = new List<Key>();
                             //按月分组
@@ -203,12 +203,12 @@ namespace Business.Report
                         }
                         string parent_refer_fieldid = "";
                         string ly_refer_fieldid = "";
-                        int isliuyanbiao = 0;
+                        int byRelationTable = 0;
                         Tbl_table temp_tbl_table = new Tbl_table();
                         Tbl_table ptable = Fetch_FromTable(proot_structure, cross_report);
                         if (ptable != null)
                         {
-                            Tbl_field parent_refer_field = from_tbl_field_list.FirstOrDefault(p => p.FTABLEID == ptable.ID); ;
+                            Tbl_field parent_refer_field = from_tbl_field_list.FirstOrDefault(p => p.FTABLEID == ptable.ID);
                             if (parent_refer_field == null)
                             {
                                 temp_tbl_table = _fDbContext.Tbl_table.Fetch(fh_title.RELATION_TABLEID);
@@ -226,7 +226,7 @@ namespace Business.Report
                                 }
                                 ly_refer_fieldid = refer_field1.CODE;
                                 parent_refer_fieldid = refer_field2.CODE;
-                                isliuyanbiao = 1;
+                                byRelationTable = 1;
                             }
                             else
                             {
@@ -236,7 +236,7 @@ namespace Business.Report
 
 
                         string sql = string.Empty;
-                        if (isliuyanbiao == 0)
+                        if (byRelationTable == 0)
                         {
                             sql = "select t.ID," + "t." + showfieldid + (string.IsNullOrEmpty(parent_refer_fieldid) ? "" : ",t." + parent_refer_fieldid) + " from " + from_table.CODE + " t";
                         }
@@ -252,7 +252,7 @@ namespace Business.Report
                         foreach (DataRow dr in table.Rows)
                         {
                             Key key = new Key();
-                            if (isliuyanbiao == 0)
+                            if (byRelationTable == 0)
                             {
                                 key.Name = dr[showfieldid].ToString();
                                 key.Code = child_structure.ID.ToInt().ToString() + "_" + dr["ID"]?.ToString();
@@ -420,7 +420,7 @@ namespace Business.Report
         public Tbl_field Fetch_GroupField(Rpt_reportstructure title, Cross_Report cross_report)
         {
             //聚合
-            if (title.TYPE == 10)
+            if (title.TYPE == (int)E_Rpt_StructureType.CJSL)
             {
                 JH_TITLE jh_title = cross_report.Jh_Title_List.FirstOrDefault(p => p.ID == title.ID.ToInt());
                 if (jh_title != null && jh_title.GROUP_FIELDID > 0)
@@ -433,7 +433,7 @@ namespace Business.Report
                 }
             }
             //复合
-            else if (title.TYPE == 11)
+            else if (title.TYPE == (int)E_Rpt_StructureType.FZ)
             {
                 FH_TITLE fh_title = cross_report.Fh_Title_List.FirstOrDefault(p => p.ID == title.ID.ToInt());
                 if (fh_title != null && fh_title.GROUP_FIELDID > 0)
@@ -454,7 +454,7 @@ namespace Business.Report
         public Tbl_table Fetch_FromTable(Rpt_reportstructure title, Cross_Report cross_report)
         {
             //聚合
-            if (title.TYPE == 10)
+            if (title.TYPE == (int)E_Rpt_StructureType.CJSL)
             {
                 JH_TITLE jh_title = cross_report.Jh_Title_List.FirstOrDefault(p => p.ID == title.ID.ToInt());
                 if (jh_title != null && jh_title.FROM_TABLEID > 0)
@@ -467,7 +467,7 @@ namespace Business.Report
                 }
             }
             //复合
-            else if (title.TYPE == 11)
+            else if (title.TYPE == (int)E_Rpt_StructureType.FZ)
             {
                 FH_TITLE fh_title = cross_report.Fh_Title_List.FirstOrDefault(p => p.ID == title.ID.ToInt());
                 if (fh_title != null && fh_title.FROM_TABLEID > 0)

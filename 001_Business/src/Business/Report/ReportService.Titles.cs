@@ -65,8 +65,7 @@ namespace Business.Report
 
             foreach (var leaf in leaf_list)
             {
-                var fh_title = new FH_TITLE();
-                fh_title = Fetch_FH_TITLE(leaf.ID.ToInt());
+                var fh_title = Fetch_FH_TITLE(leaf.ID.ToInt());
 
                 fh_title_list.Add(fh_title);
             }
@@ -161,8 +160,7 @@ namespace Business.Report
 
             foreach (var leaf in leaf_list)
             {
-                var sum_elem = new SUM_ELEM();
-                sum_elem = Fetch_SUM_ELEM(leaf.ID.ToInt(), leaf.PID.ToInt());
+                var sum_elem = Fetch_SUM_ELEM(leaf.ID.ToInt(), leaf.PID.ToInt());
 
                 sum_elem_list.Add(sum_elem);
             }
@@ -210,8 +208,7 @@ namespace Business.Report
 
             foreach (var leaf in leaf_list)
             {
-                var calcu_title = new CALCU_TITLE();
-                calcu_title = Fetch_CALCU_TITLE(leaf.ID.ToInt());
+                var calcu_title = Fetch_CALCU_TITLE(leaf.ID.ToInt());
 
                 calcu_title_list.Add(calcu_title);
             }

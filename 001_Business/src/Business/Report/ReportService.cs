@@ -246,7 +246,6 @@ public partial class ReportService : IReportService
 
     public Result<int> AddReport(AddReportDto dto)
     {
-        Result<int> result = new Result<int>();
         var id = dto.ID;
         var name = dto.NAME;
         var code = dto.CODE;
@@ -466,17 +465,17 @@ public partial class ReportService : IReportService
                         }
                     }
 
-                    var f1 = fs.FirstOrDefault(p => p.ID == item.GROUPWHEREFIELDID.ToInt());
+                    var gwhereField = fs.FirstOrDefault(p => p.ID == item.GROUPWHEREFIELDID.ToInt());
 
-                    if (f1 != null)
+                    if (gwhereField != null)
                     {
-                        gwhere = f1.NAME;
+                        gwhere = gwhereField.NAME;
                     }
 
-                    var fero1 = fs.FirstOrDefault(p => p.ID == item.FGROUPWHEREFIELDID.ToInt());
-                    if (fero1 != null)
+                    var fgwhereField = fs.FirstOrDefault(p => p.ID == item.FGROUPWHEREFIELDID.ToInt());
+                    if (fgwhereField != null)
                     {
-                        fgwhere = fero1.NAME;
+                        fgwhere = fgwhereField.NAME;
                     }
                 }
 
@@ -591,7 +590,7 @@ public partial class ReportService : IReportService
 
 
 
-            var rpts = _fDbContext.Rpt_reportstructure.FetchList(new Rpt_reportstructure() { REPORTID = Convert.ToInt32(rptid) });
+            var rpts = _fDbContext.Rpt_reportstructure.FetchList(new Rpt_reportstructure() { REPORTID = rptid });
 
             foreach (var rpt in rpts.OrderBy(p => p.TYPE).ToList())
             {
@@ -698,7 +697,7 @@ public partial class ReportService : IReportService
                                     tn += "_" + tablefield.NAME;
                                     if (rpt.TYPE == 11)
                                     {
-                                        if (tablefield.TYPE == 4)
+                                        if (tablefield.TYPE == (int)EFormType.DateTime)
                                         {
                                             tn += "_日期型";
                                         }
@@ -743,7 +742,7 @@ public partial class ReportService : IReportService
                 fTreeNode tn1 = new fTreeNode();
                 tn1.Id = rpt.ID.ToInt();
                 tn1.BizID = rpt.ID.ToInt();
-                tn1.Type = rpt.TYPE.ToInt(); ;
+                tn1.Type = rpt.TYPE.ToInt();
                 tn1.Name = tn;
                 tn1.PID = rpt.PID.ToInt() == 0 ? -1 : rpt.PID.ToInt();
                 tn1.ParentType = rptitem.TYPE.ToInt();

@@ -17,7 +17,7 @@ namespace Business.Setting
             this._fDbContext = fDbContext;
             this._settingService = settingService;
         }
-        public IActionResult DicAdd([FromQuery] string? id,string typeid,string? pid)
+        public IActionResult DicAdd([FromQuery] string id,string typeid,string pid)
         {
             ViewBag.id = id; ViewBag.typeid = typeid; ViewBag.pid = pid;
             return View();
@@ -28,7 +28,7 @@ namespace Business.Setting
             return View();
         }
 
-        public IActionResult DicTypeAdd([FromQuery] string? id)
+        public IActionResult DicTypeAdd([FromQuery] string id)
         {
             ViewBag.id = id;
             return View();
@@ -49,7 +49,7 @@ namespace Business.Setting
             return View();
         }
 
-        public IActionResult SyncAppAdd([FromQuery] string? id)
+        public IActionResult SyncAppAdd([FromQuery] string id)
         {
             ViewBag.id = id;
             return View();
