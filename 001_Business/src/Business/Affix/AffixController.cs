@@ -37,8 +37,8 @@ namespace Business.Affix
         public IActionResult Upload([FromForm] IFormCollection formCollection)
         {
             UploadDto dto = new UploadDto();
-            dto.issmall = (string)formCollection["issmall"];
-            dto.affixguid = (string)formCollection["affixguid"];
+            dto.issmall = formCollection["issmall"];
+            dto.affixguid = formCollection["affixguid"];
             FileURL r = _affixService.Upload(dto, formCollection);
             return Ok(r);
         }

@@ -223,7 +223,6 @@ namespace Business.Affix
                     r.ErrorString = "缺少参数！";
                     return r;
                 }
-                GUID.ToInt();
                 Ot_Affix ot_affix = _fDbContext.Ot_Affix.Fetch(new Ot_Affix { GUID = GUID });
 
                 if (ot_affix == null)

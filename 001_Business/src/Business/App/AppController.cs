@@ -116,23 +116,23 @@ public class AppController:Controller
     public IActionResult AddData([FromBody] dynamic dto)
     {
         System.Text.Json.JsonElement data = dto;
-        AddDataDto fetchDataListDto = new AddDataDto();
-        fetchDataListDto.ID = Common.GetJsonElementValue(data, "ID"); 
-        fetchDataListDto.RPTID = Common.GetJsonElementValue(data, "RPTID"); 
-        fetchDataListDto.THREENAVID = Common.GetJsonElementValue(data, "THREENAVID"); 
+        AddDataDto addDataDto = new AddDataDto();
+        addDataDto.ID = Common.GetJsonElementValue(data, "ID"); 
+        addDataDto.RPTID = Common.GetJsonElementValue(data, "RPTID"); 
+        addDataDto.THREENAVID = Common.GetJsonElementValue(data, "THREENAVID"); 
 
-        Result<int> result = _appService.AddData(fetchDataListDto,data); 
+        Result<int> result = _appService.AddData(addDataDto,data); 
         return Ok(result);      
     }
     [HttpPost]
     public IActionResult Statistic([FromBody] dynamic dto)
     {
         System.Text.Json.JsonElement data = dto;
-        StatisticDto fetchDataListDto = new StatisticDto();
-        fetchDataListDto.RPTID = Common.GetJsonElementValue(data, "RPTID"); 
-        fetchDataListDto.PREVIEW = Common.GetJsonElementValue(data, "PREVIEW"); 
+        StatisticDto statisticDto = new StatisticDto();
+        statisticDto.RPTID = Common.GetJsonElementValue(data, "RPTID"); 
+        statisticDto.PREVIEW = Common.GetJsonElementValue(data, "PREVIEW"); 
 
-        Result<ArrayList> result = _appService.Statistic(fetchDataListDto,data); 
+        Result<ArrayList> result = _appService.Statistic(statisticDto,data); 
         return Ok(result);      
     }
   

@@ -34,9 +34,7 @@ namespace Business.App
                 List<NAV> navDataList = new List<NAV>();
                 List<Org_resource> orgResourceList = new List<Org_resource>();
 
-                ResourceIsPermitDto dto2 = new ResourceIsPermitDto();
-                dto2 = dto;
-                Result<Org_resource> resultResource = _privilegeService.ResourceIsPermit(dto2);
+                Result<Org_resource> resultResource = _privilegeService.ResourceIsPermit(dto);
 
                 if(resultResource.Success==false)
                 {

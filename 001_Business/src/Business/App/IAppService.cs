@@ -5,7 +5,7 @@ namespace Business.App
 {
     public interface IAppService
     {
-        Result<NAV> FetchAppNAVList([FromBody] FetchAppNAVListDto dto);
+        Result<NAV> FetchAppNAVList(FetchAppNAVListDto dto);
         Result<System.Collections.ArrayList> FetchDataList(FetchDataListDto dto, System.Text.Json.JsonElement postJSON);
         Result<Model.FormField> FetchData(FetchDataDto dto);
         Result<int> AddData(AddDataDto dto, System.Text.Json.JsonElement postJSON);

@@ -40,18 +40,17 @@ namespace Business.Depart
             try
             {
                 result.Data = new List<fTreeNode>();
-                Org_depart org_depart = new Org_depart();
                 string sql = "select * from org_depart " + (!string.IsNullOrEmpty(commName) ? " where name like @name" : "") + " order by SORT asc";
                 List<Org_depart> listDB = _fDbContext.Org_depart.FetchList(sql, table);
 
-                foreach (var file in listDB)
+                foreach (var depart in listDB)
                 {
                     fTreeNode node = new fTreeNode();
-                    node.Id = (long)ConvertExt.ToInt(file.ID);
-                    node.BizID = (long)ConvertExt.ToInt(file.ID);
+                    node.Id = ConvertExt.ToInt(depart.ID);
+                    node.BizID = ConvertExt.ToInt(depart.ID);
                     node.Type = 0;
-                    node.Name = file.NAME;
-                    node.PID = string.IsNullOrEmpty(commName) ? ((long)ConvertExt.ToInt(file.PID)) : 0;//搜索的时候将pid改成0
+                    node.Name = depart.NAME;
+                    node.PID = string.IsNullOrEmpty(commName) ? ConvertExt.ToInt(depart.PID) : 0;//搜索的时候将pid改成0
                     node.ParentType = 0;
                     node.Icon = "/images/tree_node.png";
                     result.Data.Add(node);
@@ -167,7 +166,7 @@ namespace Business.Depart
                 else if (!string.IsNullOrEmpty(pid))
                 {
                     org_depart.PID = ConvertExt.ToInt(pid);
-                    Org_depart theDepart = _fDbContext.Org_depart.Fetch((long)ConvertExt.ToInt(org_depart.PID));
+                    Org_depart theDepart = _fDbContext.Org_depart.Fetch(ConvertExt.ToInt(org_depart.PID));
                     if (theDepart == null)
                     {
                         result.Success = false;
@@ -372,16 +371,16 @@ namespace Business.Depart
         public List<Org_depart> FetchDepartListByLevel(List<Org_depart> departlist, int pid, int targetLevel, int currentLevel)
         {
             List<Org_depart> resultList = new List<Org_depart>();
-            List<Org_depart> childBaseDataList = departlist.Where(p => p.PID == pid).ToList();
+            List<Org_depart> childDepartList = departlist.Where(p => p.PID == pid).ToList();
             currentLevel++;
             if (targetLevel == currentLevel)
             {
-                return childBaseDataList;
+                return childDepartList;
             }
-            foreach (Org_depart childBaseData in childBaseDataList)
+            foreach (Org_depart childDepart in childDepartList)
             {
-                List<Org_depart> childBaseDataList2 = FetchDepartListByLevel(departlist, ConvertExt.ToInt(childBaseData.ID), targetLevel, currentLevel);
-                resultList.AddRange(childBaseDataList2);
+                List<Org_depart> levelDepartList = FetchDepartListByLevel(departlist, ConvertExt.ToInt(childDepart.ID), targetLevel, currentLevel);
+                resultList.AddRange(levelDepartList);
             }
             return resultList;
         }
@@ -407,7 +406,6 @@ namespace Business.Depart
                 string mobile = dto.MOBILE;
                 string usertype = dto.USERTYPE;
                 string roles = dto.ROLES;
-                string role = dto.ROLE;
                 string sort = dto.SORT;
                 string note = dto.NOTE;
                 string depid = pid;
@@ -437,7 +435,7 @@ namespace Business.Depart
                 if (!string.IsNullOrEmpty(pid))
                 {
 
-                    Org_depart orgdepart = _fDbContext.Org_depart.Fetch((long)ConvertExt.ToInt(pid));
+                    Org_depart orgdepart = _fDbContext.Org_depart.Fetch(ConvertExt.ToInt(pid));
                     if (orgdepart == null)
                     {
                         result.Success = false;
@@ -487,17 +485,17 @@ namespace Business.Depart
                 org_user.EMAIL = email;
                 //权限
                 string rolesstr = string.Empty;
-                string[] roles1 = roles.Split(',');
-                foreach (string rol in roles1)
+                string[] roleIds = roles.Split(',');
+                foreach (string roleId in roleIds)
                 {
-                    Org_role theRole = _fDbContext.Org_role.Fetch((long)ConvertExt.ToInt(rol));
+                    Org_role theRole = _fDbContext.Org_role.Fetch(ConvertExt.ToInt(roleId));
                     if (theRole != null)
                     {
                         if (!string.IsNullOrEmpty(rolesstr))
                         {
                             rolesstr += ",";
                         }
-                        rolesstr += rol;
+                        rolesstr += roleId;
                     }
 
                 }
@@ -666,14 +664,14 @@ namespace Business.Depart
                 List<Org_depart> departList = _fDbContext.Org_depart.FetchList(itemDepart);
                 departList = departList.OrderBy(p => p.SORT).ToList();
 
-                foreach (var file in departList)
+                foreach (var depart in departList)
                 {
                     fTreeNode node = new fTreeNode();
-                    node.Id = ConvertExt.ToInt(file.ID);
-                    node.BizID = ConvertExt.ToInt(file.ID);
+                    node.Id = ConvertExt.ToInt(depart.ID);
+                    node.BizID = ConvertExt.ToInt(depart.ID);
                     node.Type = 0;
-                    node.Name = file.NAME;
-                    node.PID = ConvertExt.ToInt(file.PID);
+                    node.Name = depart.NAME;
+                    node.PID = ConvertExt.ToInt(depart.PID);
                     node.ParentType = 0;
                     node.Icon = "/images/tree_node.png";
                     result.Data.Add(node);
@@ -683,17 +681,17 @@ namespace Business.Depart
 
                 List<Org_user> userList = _fDbContext.Org_user.FetchList();
 
-                foreach (var file in userList)
+                foreach (var user in userList)
                 {
                     fTreeNode node = new fTreeNode();
-                    node.Id = maxID + ConvertExt.ToInt(file.ID);
-                    node.BizID = ConvertExt.ToInt(file.ID);
+                    node.Id = maxID + ConvertExt.ToInt(user.ID);
+                    node.BizID = ConvertExt.ToInt(user.ID);
                     node.Type = 1;
-                    node.Name = file.CNNAME + "(" + file.LOGINNAME + ")";
-                    node.PID = ConvertExt.ToInt(file.DEPARTID);
+                    node.Name = user.CNNAME + "(" + user.LOGINNAME + ")";
+                    node.PID = ConvertExt.ToInt(user.DEPARTID);
                     node.ParentType = 0;
                     node.Icon = "/images/tree_node_yh.png";
-                    node.More = (file.ID == _currentUserService.GetCurrentUserID() || "admin".Equals(file.LOGINNAME)) ? "0" : "1";
+                    node.More = (user.ID == _currentUserService.GetCurrentUserID() || "admin".Equals(user.LOGINNAME)) ? "0" : "1";
                     result.Data.Add(node);
                 }
                 result.Success = true;
@@ -733,7 +731,7 @@ namespace Business.Depart
                     string[] ids = org_user.ROLEIDS.Split(',');
                     foreach (string roleId in ids)
                     {
-                        Org_role theRole = _fDbContext.Org_role.Fetch((long)ConvertExt.ToInt(roleId));
+                        Org_role theRole = _fDbContext.Org_role.Fetch(ConvertExt.ToInt(roleId));
                         if (theRole != null)
                         {
                             if (!string.IsNullOrEmpty(roleNames))
@@ -749,7 +747,7 @@ namespace Business.Depart
                     }
                 }
 
-                Org_depart itemDepart = _fDbContext.Org_depart.Fetch((long)ConvertExt.ToInt(org_user.DEPARTID));
+                Org_depart itemDepart = _fDbContext.Org_depart.Fetch(ConvertExt.ToInt(org_user.DEPARTID));
                 if (itemDepart != null)
                 {
                     result.MSG = itemDepart.NAME;

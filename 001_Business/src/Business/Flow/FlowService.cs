@@ -148,7 +148,7 @@ namespace Business.Flow
 
             return result;
         }
-        public Result<Int32> AddFlow([FromBody] AddFlowDto dto)
+        public Result<Int32> AddFlow(AddFlowDto dto)
         {
             Result<int> result = new Result<int>();
             try
@@ -664,7 +664,7 @@ namespace Business.Flow
                     result.ErrorString = "缺少参数 rptid！";
                     return result;
                 }
-                int IintRptID = rptID.ToInt();
+                int intRptID = rptID.ToInt();
 
                 if (String.IsNullOrEmpty(bizID))
                 {
@@ -672,9 +672,9 @@ namespace Business.Flow
                     result.ErrorString = "缺少参数 id！";
                     return result;
                 }
-                int IintBizID = bizID.ToInt();
+                int intBizID = bizID.ToInt();
 
-                Fw_flow fw_flow_obj = _fDbContext.Fw_flow.Fetch(new Fw_flow() { REPORTID = IintRptID});
+                Fw_flow fw_flow_obj = _fDbContext.Fw_flow.Fetch(new Fw_flow() { REPORTID = intRptID});
                 if (fw_flow_obj == null)
                 {
                     result.Success = false;
@@ -684,8 +684,8 @@ namespace Business.Flow
 
                 result.Data = new List<FlowChartDS>();
                 FlowChartDS obj = new FlowChartDS();
-                obj.REALDS = FetchRealFlowNodeList(fw_flow_obj.ID.ToInt(), IintBizID);
-                obj.HISTORYDS = FetchHistoryFlowNodeList(fw_flow_obj.ID.ToInt(), IintBizID);
+                obj.REALDS = FetchRealFlowNodeList(fw_flow_obj.ID.ToInt(), intBizID);
+                obj.HISTORYDS = FetchHistoryFlowNodeList(fw_flow_obj.ID.ToInt(), intBizID);
                 result.Data.Add(obj);
 
                 result.Success = true;
@@ -716,7 +716,7 @@ namespace Business.Flow
                     result.ErrorString = "缺少参数 rptid！";
                     return result;
                 }
-                int IintRptID = rptID.ToInt();
+                int intRptID = rptID.ToInt();
 
                 if (String.IsNullOrEmpty(bizID))
                 {
@@ -724,9 +724,9 @@ namespace Business.Flow
                     result.ErrorString = "缺少参数 id！";
                     return result;
                 }
-                int IintBizID = bizID.ToInt();
+                int intBizID = bizID.ToInt();
 
-                Fw_flow fw_flow_obj = _fDbContext.Fw_flow.Fetch(new Fw_flow() { REPORTID = IintRptID });
+                Fw_flow fw_flow_obj = _fDbContext.Fw_flow.Fetch(new Fw_flow() { REPORTID = intRptID });
                 if (fw_flow_obj == null)
                 {
                     result.Success = false;
@@ -734,8 +734,8 @@ namespace Business.Flow
                     return result;
                 }
                 Fw_flowhistory fw_flowhistory_obj = new Fw_flowhistory();
-                fw_flowhistory_obj.BIZID = IintBizID;
-                fw_flowhistory_obj.BIZGUID = FetchBIZGUID("v_" +fw_flow_obj.CODE, IintBizID);
+                fw_flowhistory_obj.BIZID = intBizID;
+                fw_flowhistory_obj.BIZGUID = FetchBIZGUID("v_" +fw_flow_obj.CODE, intBizID);
                 fw_flowhistory_obj.FLOWID = fw_flow_obj.ID.ToInt();
 
                 fw_flowhistory_obj.BIZSTATUS = 1;
@@ -768,7 +768,7 @@ namespace Business.Flow
                     result.ErrorString = "缺少参数 rptid！";
                     return result;
                 }
-                int IintRptID = rptID.ToInt();
+                int intRptID = rptID.ToInt();
 
                 string bizID = dto.ID;
                 if (String.IsNullOrEmpty(bizID))
@@ -777,16 +777,16 @@ namespace Business.Flow
                     result.ErrorString = "缺少参数 id！";
                     return result;
                 }
-                int IintBizID = bizID.ToInt();
+                int intBizID = bizID.ToInt();
 
-                Fw_flow fw_flow_obj = _fDbContext.Fw_flow.Fetch(new Fw_flow() { REPORTID = IintRptID });
+                Fw_flow fw_flow_obj = _fDbContext.Fw_flow.Fetch(new Fw_flow() { REPORTID = intRptID });
                 if (fw_flow_obj == null)
                 {
                     result.Success = false;
                     result.ErrorString = "无 flow！";
                     return result;
                 }
-                Fw_flowcurrent fw_flowcurrent_obj = FetchFlowCurrent(fw_flow_obj.ID.ToInt(),IintBizID);
+                Fw_flowcurrent fw_flowcurrent_obj = FetchFlowCurrent(fw_flow_obj.ID.ToInt(),intBizID);
 
                 if (fw_flowcurrent_obj.BIZSTATUS != 2)
                 {
@@ -827,12 +827,12 @@ namespace Business.Flow
                     result.ErrorString = "缺少参数 rptid！";
                     return result;
                 }
-                int IintRptID = rptID.ToInt();
+                int intRptID = rptID.ToInt();
 
                 string auditAll = dto.ONEKEY_AUDIT;
 
                 string bizID = dto.ID;
-                int IintBizID = -1;
+                int intBizID = -1;
                 if (auditAll != "true")
                 {
                     if (String.IsNullOrEmpty(bizID))
@@ -841,7 +841,7 @@ namespace Business.Flow
                         result.ErrorString = "缺少参数 id！";
                         return result;
                     }
-                    IintBizID = bizID.ToInt();
+                    intBizID = bizID.ToInt();
                 }
                 
                 string bizStatus = dto.STATUS;
@@ -851,7 +851,7 @@ namespace Business.Flow
                     result.ErrorString = "缺少参数 STATUS！";
                     return result;
                 }
-                int IintBizStatus = bizStatus.ToInt();
+                int intBizStatus = bizStatus.ToInt();
 
                 string opinion = dto.OPINION;
                 if (String.IsNullOrEmpty(opinion))
@@ -862,7 +862,7 @@ namespace Business.Flow
                 }
                 string affixGuid = dto.AFFIXGUID;
 
-                Fw_flow fw_flow_obj = _fDbContext.Fw_flow.Fetch(new Fw_flow() { REPORTID = IintRptID});
+                Fw_flow fw_flow_obj = _fDbContext.Fw_flow.Fetch(new Fw_flow() { REPORTID = intRptID});
                 if (fw_flow_obj == null)
                 {
                     result.Success = false;
@@ -870,10 +870,10 @@ namespace Business.Flow
                     return result;
                 }
                 Fw_flowhistory fw_flowhistory_obj = new Fw_flowhistory();
-                fw_flowhistory_obj.BIZID = IintBizID;
-                fw_flowhistory_obj.BIZGUID = FetchBIZGUID("v_" + fw_flow_obj.CODE, IintBizID);
+                fw_flowhistory_obj.BIZID = intBizID;
+                fw_flowhistory_obj.BIZGUID = FetchBIZGUID("v_" + fw_flow_obj.CODE, intBizID);
                 fw_flowhistory_obj.FLOWID = fw_flow_obj.ID.ToInt();
-                fw_flowhistory_obj.BIZSTATUS = IintBizStatus;
+                fw_flowhistory_obj.BIZSTATUS = intBizStatus;
                 fw_flowhistory_obj.OPINION = opinion;
                 fw_flowhistory_obj.AFFIXGUID = affixGuid;
                 ExecuteResult execResult = new ExecuteResult();
@@ -881,7 +881,7 @@ namespace Business.Flow
                 if(auditAll != "true")
                 {
                     //单条审批也只处理等待当前用户角色审批的数据
-                    if (_fDbContext.FetchBaseDbLogic().FetchDataObject("select IS_WAIT_FOR_AUDIT('" + _currentUserService.GetCurrentUserRoleIDS() + "',flowid,currflownodesn,nextsn,bizstatus) from v_" + fw_flow_obj.CODE + " where BIZID=" + IintBizID).ToInt() != 1)
+                    if (_fDbContext.FetchBaseDbLogic().FetchDataObject("select IS_WAIT_FOR_AUDIT('" + _currentUserService.GetCurrentUserRoleIDS() + "',flowid,currflownodesn,nextsn,bizstatus) from v_" + fw_flow_obj.CODE + " where BIZID=" + intBizID).ToInt() != 1)
                     {
                         result.Success = false;
                         result.ErrorString = "无权！";
@@ -1181,12 +1181,12 @@ namespace Business.Flow
                     List<Ot_Affix> alAffix = _fDbContext.Ot_Affix.FetchList(new Ot_Affix() { AFFIXGUID = query.AFFIXGUID });
                     if (alAffix.Count > 0)
                     {
-                        foreach (Ot_Affix aty in alAffix)
+                        foreach (Ot_Affix affix in alAffix)
                         {
                             Key key = new Key();
-                            key.Name = aty.CURNAME + "#" + aty.ORINAME;
-                            key.Code = aty.ID.ToInt().ToString();
-                            key.Type = Path.GetExtension(aty.ORINAME);
+                            key.Name = affix.CURNAME + "#" + affix.ORINAME;
+                            key.Code = affix.ID.ToInt().ToString();
+                            key.Type = Path.GetExtension(affix.ORINAME);
                             obj.KEYS.Add(key);
                         }
                     }

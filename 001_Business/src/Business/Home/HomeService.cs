@@ -42,7 +42,6 @@ namespace Business.Home
             var result = new Result();
             try
             {
-                var r = new ExecuteResult();
                 user.PASSWORD = Common.Md5(user.PASSWORD);
                 user = _fDbContext.Org_user.Fetch(user);
                 if (user == null)
@@ -61,7 +60,7 @@ namespace Business.Home
                 user.BEFORELOGINTIME = user.LASTLOGINTIME;
                 user.LASTLOGINTIME = DateTime.Now;
                 user.TOKEN = "";
-                r = _fDbContext.Org_user.Update(user);
+                var r = _fDbContext.Org_user.Update(user);
                 if (!r.Success)
                 {
                     result.Success = false;
@@ -106,7 +105,6 @@ namespace Business.Home
         #region 注册
         public Result Register(RegisterDto registerDto)
         {
-            var result = new Result();
             var user = new Org_user
             {
                 LOGINNAME = registerDto.YHM,
@@ -115,13 +113,12 @@ namespace Business.Home
                 EMAIL = registerDto.EMAIL,
             };
             var pwd2 = registerDto.PWD2;
-            result = RegisterTest(user, pwd2);
+            var result = ValidateRegister(user, pwd2);
             if (!result.Success)
             {
                 return result;
             }
 
-            var r = new ExecuteResult();
             var depart = new Org_depart
             {
                 NAME = "未命名",
@@ -130,7 +127,7 @@ namespace Business.Home
                 EDITTIME = DateTime.Now,
                 ADDTIME = DateTime.Now,
             };
-            r = _fDbContext.Org_depart.Insert(depart);
+            var r = _fDbContext.Org_depart.Insert(depart);
             if (!r.Success)
             {
                 result.Success = r.Success;
@@ -162,7 +159,7 @@ namespace Business.Home
         /// <param name="user"></param>
         /// <param name="pwd2"></param>
         /// <returns></returns>
-        private Result RegisterTest(Org_user user, string pwd2)
+        private Result ValidateRegister(Org_user user, string pwd2)
         {
             var result = new Result();
 

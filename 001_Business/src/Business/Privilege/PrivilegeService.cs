@@ -61,7 +61,7 @@ namespace Business.Privilege
                 }
                 /////////// 
                 Org_resource sv = new Org_resource();
-                sv.RESOURCETYPE = 1;
+                sv.RESOURCETYPE = (int)RESOURCETYPE.APP;
                 if (!string.IsNullOrEmpty(KEYWORD))
                 {
                     sv.NAME = "%" + KEYWORD + "%";
@@ -104,7 +104,7 @@ namespace Business.Privilege
             Result<fTreeNode> rs = new Result<fTreeNode>();
             string appid = dto.APPID;
             int appidInt = appid.ToInt();
-            List<fTreeNode> ntnv = new List<fTreeNode>();
+            List<fTreeNode> nodes = new List<fTreeNode>();
 
             Org_resource sv = new Org_resource();
             fTreeNode node = new fTreeNode();
@@ -119,13 +119,13 @@ namespace Business.Privilege
                     node.PID = 0;
                     node.ParentType = 0;
                     node.Icon = "/images/tree_node_yy.png";
-                    ntnv.Add(node);
+                    nodes.Add(node);
                 }
                 else
                 {
-                    Org_resource test = _fDbContext.Org_resource.Fetch(appidInt);
+                    Org_resource app = _fDbContext.Org_resource.Fetch(appidInt);
 
-                    if (test == null)
+                    if (app == null)
                     {
                         rs.Success = false;
                         rs.ErrorString = "未找到id=" + appidInt + "的记录";
@@ -135,12 +135,12 @@ namespace Business.Privilege
                     node.Id = appidInt;
                     node.BizID = appidInt;
                     node.Type = 1;
-                    node.Name = test.NAME;
+                    node.Name = app.NAME;
                     node.PID = 0;
                     node.ParentType = 0;
                     node.Icon = "/images/tree_node_yy.png";
 
-                    ntnv.Add(node);
+                    nodes.Add(node);
                 }
 
                 List<Org_resource> lv = _fDbContext.Org_resource.FetchList(sv);
@@ -154,39 +154,39 @@ namespace Business.Privilege
                     newlv = lv;
                 }
 
-                foreach (Org_resource unv in newlv)
+                foreach (Org_resource resource in newlv)
                 {
                     node = new fTreeNode();
-                    node.Id = unv.ID.ToInt();
-                    node.BizID = unv.ID.ToInt();
-                    node.Type = unv.RESOURCETYPE.ToInt();
-                    node.Name = unv.NAME;
-                    node.PID = unv.PID.ToInt();
+                    node.Id = resource.ID.ToInt();
+                    node.BizID = resource.ID.ToInt();
+                    node.Type = resource.RESOURCETYPE.ToInt();
+                    node.Name = resource.NAME;
+                    node.PID = resource.PID.ToInt();
                     node.ParentType = 0;
 
-                    if (unv.RESOURCETYPE == 1)
+                    if (resource.RESOURCETYPE == (int)RESOURCETYPE.APP)
                     {
                         node.Icon = "/images/tree_node_yy.png";
                     }
-                    else if (unv.RESOURCETYPE == 2)
+                    else if (resource.RESOURCETYPE == (int)RESOURCETYPE.CATALOGTWO)
                     {
                         node.Icon = "/images/tree_node_lm.png";
                     }
-                    else if (unv.RESOURCETYPE == 3)
+                    else if (resource.RESOURCETYPE == (int)RESOURCETYPE.CATEGORYTOTHREE)
                     {
                         node.Icon = "/images/tree_node_cd.png";
                     }
-                    else if (unv.RESOURCETYPE == 4)
+                    else if (resource.RESOURCETYPE == 4)
                     {
                         node.Icon = "/images/tree_node_an.png";
                     }
-                    ntnv.Add(node);
+                    nodes.Add(node);
                 }
 
 
 
                 rs.Success = true;
-                rs.Data = ntnv;
+                rs.Data = nodes;
             }
             catch (Exception ex)
             {
@@ -236,7 +236,7 @@ namespace Business.Privilege
                 {
                     if (!string.IsNullOrEmpty(PID))
                     {
-                        sv.PID = (int)PID.ToInt();
+                        sv.PID = PID.ToInt();
                     }
                     else
                     {
@@ -473,7 +473,7 @@ namespace Business.Privilege
                 Org_role sv = new Org_role();
                 if (!string.IsNullOrEmpty(ID))
                 {
-                    sv.ID = (int)ID.ToInt();
+                    sv.ID = ID.ToInt();
                     sv = _fDbContext.Org_role.Fetch(new Org_role() { ID = sv.ID });
                     if (sv == null || sv.USERID != _currentUserService.GetCurrentUserID())
                     {
@@ -753,14 +753,14 @@ namespace Business.Privilege
                             Rs.ErrorString = "appid、threenavid为空";
                             return Rs;
                         }
-                        Org_resource T_r = ors.FirstOrDefault(p => p.REPORTID.ToInt().ToString() == frptid && p.RESOURCETYPE == (int)RESOURCETYPE.CATEGORYTOTHREE);
-                        if (T_r == null)
+                        Org_resource from_three_res = ors.FirstOrDefault(p => p.REPORTID.ToInt().ToString() == frptid && p.RESOURCETYPE == (int)RESOURCETYPE.CATEGORYTOTHREE);
+                        if (from_three_res == null)
                         {
                             Rs.Success = false;
                             Rs.ErrorString = "fromrptid无效";
                             return Rs;
                         }
-                        three_navid = T_r.ID.ToInt().ToString();
+                        three_navid = from_three_res.ID.ToInt().ToString();
                     }
                     ////查三级菜单无效
                     Org_resource three_org_res = ors.FirstOrDefault(p => p.ID.ToInt() == Convert.ToInt32(three_navid));
@@ -781,14 +781,14 @@ namespace Business.Privilege
                         return Rs;
                     }
                     ////查应用无效
-                    Org_resource og_resv = ors.FirstOrDefault(p => p.ID.ToInt() == two_org_res.PID.ToInt());
-                    if (og_resv == null || og_resv.RESOURCETYPE != (int)RESOURCETYPE.APP)
+                    Org_resource app_res = ors.FirstOrDefault(p => p.ID.ToInt() == two_org_res.PID.ToInt());
+                    if (app_res == null || app_res.RESOURCETYPE != (int)RESOURCETYPE.APP)
                     {
                         Rs.Success = false;
                         Rs.ErrorString = "threenavid无效";
                         return Rs;
                     }
-                    appid = Math.Abs(og_resv.ID.ToInt()).ToString();
+                    appid = Math.Abs(app_res.ID.ToInt()).ToString();
                 }
 
                 ////系统内的所有菜单
@@ -838,27 +838,26 @@ namespace Business.Privilege
                 }
 
 
-                HttpRequest requestv = _httpContextAccessor.HttpContext.Request;
-                if (requestv.Headers.Referer.Count > 0)
+                HttpRequest request = _httpContextAccessor.HttpContext.Request;
+                if (request.Headers.Referer.Count > 0)
                 {
 
-                    string xfor = (string)requestv.Headers["Referer"];
+                    string referer = request.Headers["Referer"];
 
-                    if (!string.IsNullOrEmpty(xfor))
+                    if (!string.IsNullOrEmpty(referer))
                     {
-                        string nstr = xfor;
-                        string[] pv = nstr.Split('?');
+                        string[] pv = referer.Split('?');
                         if (pv.Length > 0)
                         {
                             pv = pv[0].Split('/');
                             if (pv.Length > 0)
                             {
-                                string FindIndexStr = pv[pv.Length - 1];
+                                string pageName = pv[pv.Length - 1];
                                 int btntype = -1;
-                                switch (FindIndexStr)
+                                switch (pageName)
                                 {
                                     case "Add":
-                                        if (!string.IsNullOrEmpty(HttpHelper.GetParamValue(nstr,"id")))
+                                        if (!string.IsNullOrEmpty(HttpHelper.GetParamValue(referer,"id")))
                                         {
                                             btntype = (int)ACTIONTYPE.MODIRY;
                                         }
@@ -920,10 +919,10 @@ namespace Business.Privilege
                 return "t.adduserid=" + this._currentUserService.GetCurrentUserID().ToString();
             }
 
-            string[] ra = roleIDS.Split(',');
+            string[] roleIds = roleIDS.Split(',');
             List<Org_role> ors = new List<Org_role>();
-            foreach (string ira in ra) {
-                Org_role or = _fDbContext.Org_role.Fetch(ira.ToInt());
+            foreach (string roleId in roleIds) {
+                Org_role or = _fDbContext.Org_role.Fetch(roleId.ToInt());
                 if (or != null) {
                     ors.Add(or);
                 }
@@ -948,7 +947,7 @@ namespace Business.Privilege
                 return this.GetDeptScopeWhere();
             }
             else {
-                return "t.adduserid=" + this._currentUserService.GetCurrentUserID().ToString(); ;
+                return "t.adduserid=" + this._currentUserService.GetCurrentUserID().ToString();
             }
         
         }
@@ -967,8 +966,8 @@ namespace Business.Privilege
             for (int i = 0; i < deptSubIDNUM; i++)
             {
                 string WHERE_A = "u.departid in (";
-                string[] iessjv = resultObjs.Skip(i * 100).Take(100).ToArray();
-                WHERE_A += string.Join(",", iessjv);
+                string[] batchIds = resultObjs.Skip(i * 100).Take(100).ToArray();
+                WHERE_A += string.Join(",", batchIds);
                 WHERE_A += ")";
                 if (!string.IsNullOrEmpty(WHERE))
                 {

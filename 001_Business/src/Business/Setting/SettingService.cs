@@ -635,8 +635,7 @@ namespace Business.Setting
 
                 user.USERID = _currentUserService.GetCurrentUserID();
                 user.EDITTIME = DateTime.Now;
-                var rlt = new ExecuteResult();
-                rlt = _fDbContext.Org_user.Update(user);
+                var rlt = _fDbContext.Org_user.Update(user);
 
                 result.Success = rlt.Success;
                 result.ErrorString = rlt.ResultString;

@@ -442,7 +442,7 @@ namespace Business.SyncApi
                     result.Message = "列表编码不存在";
                     return result;
                 }
-                Tbl_table tbl_table = _fDbContext.Tbl_table.Fetch((long)rpt_report.TABLEID.ToInt());
+                Tbl_table tbl_table = _fDbContext.Tbl_table.Fetch(rpt_report.TABLEID.ToInt());
                 if (tbl_table == null)
                 {
                     result.Status = -1;
@@ -513,7 +513,7 @@ namespace Business.SyncApi
                     result.Message = "表单编码不存在";
                     return result;
                 }
-                Tbl_table tbl_table = _fDbContext.Tbl_table.Fetch((long)rpt_report.TABLEID.ToInt());
+                Tbl_table tbl_table = _fDbContext.Tbl_table.Fetch(rpt_report.TABLEID.ToInt());
                 if (tbl_table == null)
                 {
                     result.Status = -1;
@@ -525,10 +525,10 @@ namespace Business.SyncApi
                     NHashtable paras = new NHashtable();
                     paras.Add("guid", syncAddOrUpdateDataRequest.GUID);
 
-                    object oo = _fDbContext.FetchBaseDbLogic().FetchDataObject(string.Format("select ver from {0} where guid=@guid", tbl_table.CODE), paras);
-                    if (oo != null && !string.IsNullOrEmpty(oo.ToString()))
+                    object verObj = _fDbContext.FetchBaseDbLogic().FetchDataObject(string.Format("select ver from {0} where guid=@guid", tbl_table.CODE), paras);
+                    if (verObj != null && !string.IsNullOrEmpty(verObj.ToString()))
                     {
-                        ver = oo.ToInt();
+                        ver = verObj.ToInt();
                     }
                 }
                 

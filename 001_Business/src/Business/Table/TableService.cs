@@ -77,10 +77,10 @@ namespace Business.Table
                     var rptid = dto.RPT_ID;
                     if (!string.IsNullOrEmpty(elemid))
                     {
-                        var rse = _fDbContext.Rpt_reportstructure.Fetch(Convert.ToInt32(elemid));
-                        if (rse != null)
+                        var structure = _fDbContext.Rpt_reportstructure.Fetch(Convert.ToInt32(elemid));
+                        if (structure != null)
                         {
-                            rptid = rse.REPORTID.ToString();
+                            rptid = structure.REPORTID.ToString();
                         }
                     }
                     if (!string.IsNullOrEmpty(rptid))
@@ -90,13 +90,13 @@ namespace Business.Table
                         {
                             var li = GET_RelationTable_List(UtilHelper.ConvertExt.ToInt(report.TABLEID));
                             var x = "";
-                            foreach (var ee in li)
+                            foreach (var tableId in li)
                             {
                                 if (!string.IsNullOrEmpty(x))
                                 {
                                     x += ",";
                                 }
-                                x += ee.ToString();
+                                x += tableId.ToString();
                             }
                             if (!string.IsNullOrEmpty(x))
                             {
@@ -297,7 +297,7 @@ namespace Business.Table
 
             return response;
         }
-        public Result<Tbl_table> FetchTable([FromBody] FetchTableDto dto)
+        public Result<Tbl_table> FetchTable(FetchTableDto dto)
         {//~/Table/FetchTable
 
             Result<Tbl_table> response = new Result<Tbl_table>();
@@ -449,7 +449,6 @@ namespace Business.Table
                     tf.NAME = "%" + KEYWORD + "%";
                     tf.CODE = "%" + KEYWORD + "%";
                 }
-                _PageSize = (SHOWINBOX == "true" ? 5 : _PageSize);
                 sd.PageSize = _PageSize;
 
                 if (string.IsNullOrEmpty(ELEM_ID) && !string.IsNullOrEmpty(P_ELEM_ID))
@@ -459,10 +458,10 @@ namespace Business.Table
                 if (!string.IsNullOrEmpty(ELEM_ID))
                 {
 
-                    var pp = _reportService.GETRoot(UtilHelper.ConvertExt.ToInt(ELEM_ID));
-                    if (pp != null)
+                    var root = _reportService.GETRoot(UtilHelper.ConvertExt.ToInt(ELEM_ID));
+                    if (root != null)
                     {
-                        if (pp.TYPE == 100)
+                        if (root.TYPE == 100)
                         {
                             sd.WhereClause = "DICTYPEID>0";
                         }
@@ -470,13 +469,13 @@ namespace Business.Table
                         {
                             sd.WhereClause = "(DICTYPEID>0 or (TYPE=1 and ORGKEY=1) or (TYPE=1 and FTABLEID>1) or TYPE=4)";
                         }
-                        var rse = this._fDbContext.Rpt_reportstructure.Fetch(UtilHelper.ConvertExt.ToInt(ELEM_ID));
-                        if (rse.TYPE == 10 || rse.TYPE == 11)
+                        var structure = this._fDbContext.Rpt_reportstructure.Fetch(UtilHelper.ConvertExt.ToInt(ELEM_ID));
+                        if (structure.TYPE == (int)E_Rpt_StructureType.CJSL || structure.TYPE == (int)E_Rpt_StructureType.FZ)
                         {
                             var from_tblid = dto.FROM_TBLID;
                             if (!string.IsNullOrEmpty(from_tblid))
                             {
-                                var subtbl = _reportService.FetchTableByRPTID(UtilHelper.ConvertExt.ToInt(rse.REPORTID));
+                                var subtbl = _reportService.FetchTableByRPTID(UtilHelper.ConvertExt.ToInt(structure.REPORTID));
                                 if (subtbl != null && (UtilHelper.ConvertExt.ToInt(subtbl.ID) != Convert.ToInt32(from_tblid)))
                                 {
                                     sd.WhereClause += " and ";
@@ -568,8 +567,8 @@ namespace Business.Table
                         tf.TABLEID = UtilHelper.ConvertExt.ToInt(PID);
                     }
 
-                    var rptt = this._fDbContext.Tbl_table.Fetch(UtilHelper.ConvertExt.ToInt(tf.TABLEID));
-                    if (rptt == null || rptt.USERID != _currentUserService.GetCurrentUserID())
+                    var table = this._fDbContext.Tbl_table.Fetch(UtilHelper.ConvertExt.ToInt(tf.TABLEID));
+                    if (table == null || table.USERID != _currentUserService.GetCurrentUserID())
                     {
                         response.Success = false;
                         response.ErrorString = "数据表不存在!";
@@ -627,14 +626,14 @@ namespace Business.Table
                     tf.SORT = UtilHelper.ConvertExt.ToInt(SORT);
 
                     Fdb.Model.FieldClass oldfield = new Fdb.Model.FieldClass();
-                    oldfield.TableName = rptt.CODE;
+                    oldfield.TableName = table.CODE;
                     oldfield.FieldName = oldtf.CODE;
                     oldfield.FieldType = UtilHelper.ConvertExt.ToInt(oldtf.TYPE);
                     oldfield.FieldScale = UtilHelper.ConvertExt.ToInt(oldtf.DECIMALS);
                     oldfield.FieldLength = UtilHelper.ConvertExt.ToInt(oldtf.LENGTH);
 
                     Fdb.Model.FieldClass nfield = new Fdb.Model.FieldClass();
-                    nfield.TableName = rptt.CODE;
+                    nfield.TableName = table.CODE;
                     nfield.FieldName = oldtf.CODE;
                     nfield.FieldType = UtilHelper.ConvertExt.ToInt(tf.TYPE);
                     nfield.FieldScale = UtilHelper.ConvertExt.ToInt(tf.DECIMALS);
@@ -657,7 +656,7 @@ namespace Business.Table
                     else//新建字段定义
                     {
 
-                        var count = Convert.ToInt32(_fDbContext.FetchBaseDbLogic().FetchDataObject("select ifnull(max(cast(substring_index(CODE,'_',-1) as signed))+1,0) from tbl_field where TABLEID=" + UtilHelper.ConvertExt.ToInt(rptt.ID)));
+                        var count = Convert.ToInt32(_fDbContext.FetchBaseDbLogic().FetchDataObject("select ifnull(max(cast(substring_index(CODE,'_',-1) as signed))+1,0) from tbl_field where TABLEID=" + UtilHelper.ConvertExt.ToInt(table.ID)));
                         tf.CODE = "field_" + count.ToString();
                         tf.ADDTIME = DateTime.Now;
                         tf.GUID = System.Guid.NewGuid().ToString();
