@@ -10,7 +10,7 @@ namespace Fdb
     /// </summary>
     public class BaseDbContext
     {
-        private readonly Logic<object> Object = new Logic<object>();
+        private readonly Logic<object> _BaseLogic = new Logic<object>();
 
         /// <summary>
         /// 数据表类型
@@ -31,8 +31,8 @@ namespace Fdb
         /// <param name="connectionString">数据库连接字符串</param>
         public BaseDbContext(string connectionString)
         {
-            Object.ConnectionString = connectionString;
-            Object.DatabaseType = _DatabaseType;
+            _BaseLogic.ConnectionString = connectionString;
+            _BaseLogic.DatabaseType = _DatabaseType;
         }
 
         /// <summary>
@@ -41,8 +41,8 @@ namespace Fdb
         /// <returns></returns>
         public Logic<object> FetchBaseDbLogic()
         {
-            Object.DatabaseType = _DatabaseType;
-            return Object;
+            _BaseLogic.DatabaseType = _DatabaseType;
+            return _BaseLogic;
         }
 
         /// <summary>
@@ -52,10 +52,10 @@ namespace Fdb
         /// <returns></returns>
         public Logic<T> FetchDbLogic<T>()
         {
-            Logic<T> Logic = new Logic<T>();
-            Logic.ConnectionString = Object.ConnectionString;
-            Logic.DatabaseType = _DatabaseType;
-            return Logic;
+            Logic<T> logic = new Logic<T>();
+            logic.ConnectionString = _BaseLogic.ConnectionString;
+            logic.DatabaseType = _DatabaseType;
+            return logic;
         }
     }
 }

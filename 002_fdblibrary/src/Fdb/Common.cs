@@ -113,7 +113,7 @@ namespace Fdb
             {
                 return long.Parse(dataObj.ToString());
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return Int64.MinValue;
             }
@@ -134,7 +134,7 @@ namespace Fdb
             {
                 return int.Parse(dataObj.ToString());
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return Int32.MinValue;
             }
@@ -155,7 +155,7 @@ namespace Fdb
             {
                 return int.Parse(dataObj.ToString());
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return Int32.MinValue;
             }

@@ -12,7 +12,7 @@ namespace Fdb
     /// </summary>
     public abstract class DBHandler<T>
     {
-        public PropertyInfo _KeyProper;
+        public PropertyInfo _KeyProperty;
         public DatabaseType _DatabaseType;
         public string connectionString;
         public DbTransaction _DbTransaction;
@@ -20,7 +20,7 @@ namespace Fdb
 
         public abstract List<TableClass> GetDbTableList(string dbname);
         public abstract List<FieldClass> GetTblFieldList(string dbname, string tblname);
-        public abstract ExecuteResult TestConnnection();
+        public abstract ExecuteResult TestConnection();
         public abstract DataTable GetDataTable(string sql);
         public abstract DataTable GetDataTable(string sql, NHashtable ht);
         public abstract ExecuteResult ExecuteSQLWithResult(string sql);
@@ -55,7 +55,7 @@ namespace Fdb
         public DBHandler(DatabaseType databaseType)
         {
             _TableName = typeof(T).Name;
-            _KeyProper = Common.GetFirstDbKeyField<T>();
+            _KeyProperty = Common.GetFirstDbKeyField<T>();
             _DatabaseType = databaseType;
         }
 
@@ -244,11 +244,11 @@ namespace Fdb
             return property.GetValue(t, null);
         }
 
-        public bool IsPrimaryKey(string properName)
+        public bool IsPrimaryKey(string propertyName)
         {
             foreach (PropertyInfo property in Common.GetDbKeyFieldList<T>())
             {
-                if (property.Name.Equals(properName))
+                if (property.Name.Equals(propertyName))
                 {
                     return true;
                 }
@@ -256,11 +256,11 @@ namespace Fdb
             return false;
         }
 
-        public bool IsOnlyReadField(string properName)
+        public bool IsOnlyReadField(string propertyName)
         {
             foreach (PropertyInfo property in Common.GetDbOnlyReadFieldList<T>())
             {
-                if (property.Name.Equals(properName))
+                if (property.Name.Equals(propertyName))
                 {
                     return true;
                 }
@@ -313,7 +313,7 @@ namespace Fdb
             return null;
         }
 
-        public virtual ExecuteResult CreateBizFlowView(string flowCode, string bizViewName, string primary, string datasouceSQL)
+        public virtual ExecuteResult CreateBizFlowView(string flowCode, string bizViewName, string primary, string datasourceSQL)
         {
             return null;
         }
@@ -338,13 +338,13 @@ namespace Fdb
         /// <summary>
         /// 生成补齐一页所需的空表格行。
         /// </summary>
-        public string AddEmptyRows(PagedQuery pagedQuery, int rows)
+        public string AddEmptyRows(PagedQuery pagedQuery, int columns)
         {
             string html = string.Empty;
             for (int row = 0; row < pagedQuery.PageSize - pagedQuery.PageRecordCount; row++)
             {
                 html += "<tr>";
-                for (int cell = 0; cell < rows; cell++)
+                for (int cell = 0; cell < columns; cell++)
                 {
                     html += "<td>";
                     html += "&nbsp;";
@@ -406,7 +406,7 @@ namespace Fdb
             return null;
         }
 
-        public virtual ExecuteResult ExcuteTransactionSQL(string sql, NHashtable ht)
+        public virtual ExecuteResult ExecuteTransactionSQL(string sql, NHashtable ht)
         {
             return null;
         }

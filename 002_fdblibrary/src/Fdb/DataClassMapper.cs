@@ -54,14 +54,12 @@ namespace Fdb
             this.DbInfo = dbInfo;
             this.ContextTbls = contextTbls;
             List<TableClass> list = this.BaseDbContext.FetchBaseDbLogic().GetDbTableListByConnString(dbInfo.DatabaseName, dbInfo.DatabaseType);
-            int index=0;
             foreach (TableClass item in list)
             {                
                 if (string.IsNullOrEmpty(this.ContextTbls) || ("," + this.ContextTbls.ToLower() + ",").IndexOf("," + item.TableName.ToLower() + ",") > -1)
                 {
                     TableList.Add(item);
                 }
-                index++;
             }
         }
 
@@ -135,7 +133,6 @@ namespace Fdb
             str += "{\r\n";
             str += "    public class " + Common.FirstLetterUpper(DbInfo.DatabaseName) + "_DbContext : BaseDbContext\r\n";
             str += "    {\r\n";
-            int index = 0;
             foreach (TableClass item in TableList)
             {
                 if (string.IsNullOrEmpty(ContextTbls) || ("," + ContextTbls.ToLower() + ",").IndexOf("," + item.TableName.ToLower() + ",") > -1)
@@ -146,7 +143,6 @@ namespace Fdb
                     str += "        /// </summary>\r\n";
                     str += "        public readonly Logic<" + item.TableName + "> " + item.TableName + " = new Logic<" + item.TableName + ">();\r\n";
                 }
-                index++;
             }
             str += "        \r\n";
             str += "        /// <summary>\r\n";
@@ -163,7 +159,6 @@ namespace Fdb
             str += "        /// <param name=\"connectionString\">数据库连接字符串</param>\r\n";
             str += "        public " + Common.FirstLetterUpper(DbInfo.DatabaseName) + "_DbContext(string connectionString) : base(connectionString)\r\n";
             str += "        {\r\n";
-            index = 0;
             foreach (TableClass item in TableList)
             {
                 if (string.IsNullOrEmpty(ContextTbls) || ("," + ContextTbls.ToLower() + ",").IndexOf("," + item.TableName.ToLower() + ",") > -1)
@@ -171,7 +166,6 @@ namespace Fdb
                     str += "                this." + item.TableName + ".ConnectionString = connectionString;\r\n";
                     str += "                this." + item.TableName + ".DatabaseType = DatabaseType." + databaseType + ";\r\n";
                 }
-                index++;
             }
             str += "        }\r\n";
             str += "        \r\n";
@@ -182,7 +176,6 @@ namespace Fdb
             str += "        public ExecuteResult CreateTable()\r\n";
             str += "        {\r\n";
             str += "                ExecuteResult er = new ExecuteResult();\r\n";
-            index = 0;
             foreach (TableClass item in TableList)
             {
                 if (string.IsNullOrEmpty(ContextTbls) || ("," + ContextTbls.ToLower() + ",").IndexOf("," + item.TableName.ToLower() + ",") > -1)
@@ -190,7 +183,6 @@ namespace Fdb
                     str += "                er = " + item.TableName + ".CreateTable();\r\n";
                     str += "                if (!er.Success) return er;\r\n";
                 }
-                index++;
             }
             str += "                return er;\r\n";
             str += "        }\r\n";

@@ -164,7 +164,7 @@ namespace Fdb
 
         private string KeyName
         {
-            get { return _KeyProper.Name; }
+            get { return _KeyProperty.Name; }
         }
 
         private NHashtable KeyParams(object value)
@@ -189,11 +189,11 @@ namespace Fdb
         /// </summary>
         public override ExecuteResult CreateTable()
         {
-            IEnumerable<string> columns = GetPropertyInfoArray().Select(p => p.Name + " " + (p.Name == _KeyProper?.Name ? KeyColumn : ColumnType(Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType)));
+            IEnumerable<string> columns = GetPropertyInfoArray().Select(p => p.Name + " " + (p.Name == _KeyProperty?.Name ? KeyColumn : ColumnType(Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType)));
             return ExecuteSQLWithResult("create table " + _TableName + " (" + string.Join(", ", columns) + ")");
         }
 
-        public override ExecuteResult TestConnnection()
+        public override ExecuteResult TestConnection()
         {
             return RunWithResult(string.Empty, null, cmd => 1);
         }
@@ -286,13 +286,13 @@ namespace Fdb
         public override ExecuteResult Insert(T t)
         {
             NHashtable values = CreateContentValues(t);
-            if (_KeyProper != null && values.ContainsKey(KeyName) && Common.ConvertToLongWithOutNull(values[KeyName]) == 0)
+            if (_KeyProperty != null && values.ContainsKey(KeyName) && Common.ConvertToLongWithOutNull(values[KeyName]) == 0)
             {
                 values.Remove(KeyName);
             }
-            if (_KeyProper != null && Common.IsUseWithDescription(_KeyProper))
+            if (_KeyProperty != null && Common.IsUseWithDescription(_KeyProperty))
             {
-                object next = GetDataObject("select " + Common.GetDescription(_KeyProper) + ".NEXTVAL from dual");
+                object next = GetDataObject("select " + Common.GetDescription(_KeyProperty) + ".NEXTVAL from dual");
                 values[KeyName] = Convert.ToInt64(next);
                 ExecuteResult result = Insert(_TableName, values);
                 result.ID = Convert.ToInt32(next);
@@ -312,7 +312,7 @@ namespace Fdb
             NHashtable values = CreateContentValues(t);
             values.Remove(KeyName);
             string sets = string.Join(",", values.Keys.Cast<string>().Select(k => k + "=" + Prefix + k));
-            values.Add(KeyName, _KeyProper.GetValue(t, null));
+            values.Add(KeyName, _KeyProperty.GetValue(t, null));
             return RunWithResult("update " + _TableName + " set " + sets + KeyWhere, values, cmd => cmd.ExecuteNonQuery());
         }
 
@@ -328,7 +328,7 @@ namespace Fdb
 
         public override ExecuteResult Delete(T t)
         {
-            return DeleteByKey(_KeyProper.GetValue(t, null));
+            return DeleteByKey(_KeyProperty.GetValue(t, null));
         }
 
         public override T Fetch(long id)
